@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class AnimationRandomizer : MonoBehaviour
+{
+    Animator animator;
+    Coroutine randomizer;
+
+    public void SelectRandomAnimation()
+    {
+        // Integer Random.Range excludes the upper bound, so selection is 1, 2 or 3.
+        int a = Random.Range(1, 4);
+        base.gameObject.GetComponent<Animator>().SetInteger("selection", a);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing beyond ObstacleSet; it exists as a distinct type.
+/// </summary>
+public class FreshTar : ObstacleSet
+{
+}

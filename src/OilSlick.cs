@@ -1,0 +1,9 @@
+using UnityEngine;
+using TelvaRen.Utils;
+
+/// <summary>
+/// Uses the base ObstacleSet behaviour unchanged.
+/// </summary>
+public class OilSlick : ObstacleSet
+{
+}

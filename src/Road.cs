@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Spawns one road segment as a child, shifted 200 units back along local Z from this object.
+/// </summary>
+public class Road : MonoBehaviour
+{
+    public GameObject RoadPrefab;
+
+    private void Start()
+    {
+        GameObject rp = (GameObject)Instantiate(RoadPrefab, this.transform.position, Quaternion.identity);
+        rp.transform.parent = this.transform;
+        rp.transform.localPosition += Vector3.back * 200f;
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class TrafficCone : ObstacleSet
+{
+    /// <summary>
+    /// Local positions captured once at start, so cones knocked about during play can be put back
+    /// before reuse.
+    /// </summary>
+    private Dictionary<Transform, Vector3> ConeInitialPositions = new Dictionary<Transform, Vector3>();
+
+    protected override void ExtendedStart()
+    {
+        foreach (Rigidbody bod in this.transform.GetComponentsInChildren<Rigidbody>())
+        {
+            ConeInitialPositions[bod.transform] = bod.transform.localPosition;
+        }
+    }
+
+    /// <summary>
+    /// Runs before the set is deactivated and returned to the pool.
+    /// </summary>
+    protected override void OnDespawn()
+    {
+        foreach (KeyValuePair<Transform, Vector3> pair in ConeInitialPositions)
+        {
+            pair.Key.localPosition = pair.Value;
+        }
+    }
+}
