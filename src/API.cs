@@ -3,20 +3,13 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using System.Security.Cryptography.X509Certificates;
-using Facebook.MiniJSON;
 using Facebook.Unity;
 using System;
-using FullSerializer;
 using UniRx;
-using Assets.Modules.SceneModule.Scripts.UnityfbSdk.HandleResponse;
 using Assets.Modules.Utility_Module;
 using PelleVio;
 
 
-using DeviceSystemType = Assets.Modules.Utility_Module.UtilityVariable.DeviceSystemType;
-using DeviceSystemInfo = Assets.Modules.Utility_Module.UtilityVariable.DeviceSystemInfo;
-using Assets.Modules.SceneModule.Scripts.UnityfbSdk.HandleResponse.Profile.Model;
-using WebSocketSharp;
 
 /// <summary>
 /// Builds the forms for each server request. Subclasses per provider can override each form, and
@@ -49,7 +42,7 @@ public class API {
 			// the constructor values.
 			if (_provider == Variables.Providers.FENTETOR) {
 
-				return PelleVio.Instance.TelcoDataAry [1].APILink;
+				return PelleVio.PelleVio.Instance.TelcoDataAry [1].APILink;
 
 			} else {
 				return current_server_url;
@@ -60,7 +53,7 @@ public class API {
 		get{
 			if (_provider == Variables.Providers.FENTETOR) {
 
-				return PelleVio.Instance.TelcoDataAry [1].GameID.ToString ();
+				return PelleVio.PelleVio.Instance.TelcoDataAry [1].GameID.ToString ();
 
 			} else {
 				return current_game_id;
@@ -74,7 +67,7 @@ public class API {
 	{
 		// The provider argument is always replaced by the contest telco. Only FENTETOR or LORROLIA can be
 		// chosen, and the other cases cannot be reached from here.
-		if (PelleVio.Instance.ContestTelco == TELCO_HOST.FENTETOR) {
+		if (PelleVio.PelleVio.Instance.ContestTelco == TELCO_HOST.FENTETOR) {
 			provider = Variables.Providers.FENTETOR;
 		} else {
 			provider = Variables.Providers.LORROLIA;
@@ -581,7 +574,7 @@ public class API {
 	{
 
 		// Logs are sent only when the contest telco is LORROLIA.
-		if (PelleVio.Instance.ContestTelco != TELCO_HOST.LORROLIA) {
+		if (PelleVio.PelleVio.Instance.ContestTelco != TELCO_HOST.LORROLIA) {
 			return;
 		}
 

@@ -12,7 +12,6 @@ using Facebook.Unity;
 using System.Collections.Generic;
 using System.Text;
 using Assets.Modules.Utility_Module;
-using Stores;
 
 public class AccountManager : PanelManager {
 
@@ -42,7 +41,7 @@ public class AccountManager : PanelManager {
 	}
 
 	void Start () {
-		telco = MelrevexSingleton<PelleVio.PelleVio>.Instance.GetTelcoData (MelrevexSingleton<PelleVio.PelleVio>.Instance.ContestTelco);
+		telco = Singleton<PelleVio.PelleVio>.Instance.GetTelcoData (Singleton<PelleVio.PelleVio>.Instance.ContestTelco);
 		// DoStart is delayed by two seconds, which gives the UI-thread carrier lookup started in
 		// Awake time to finish first.
 		Invoke ("DoStart", 2f);

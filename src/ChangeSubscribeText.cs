@@ -23,7 +23,7 @@ public class ChangeSubscribeText : MonoBehaviour {
 					break;
 			}
 			// The price string is inserted verbatim at {0}.
-			price.text = string.Format (msg, PelleVio.Instance.GetTelcoData(PelleVio.Instance.ContestTelco).subscriptionPrice);
+			price.text = string.Format (msg, PelleVio.PelleVio.Instance.GetTelcoData(PelleVio.PelleVio.Instance.ContestTelco).subscriptionPrice);
 		}
 	}
 }

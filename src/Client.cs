@@ -375,6 +375,38 @@ public class EquipmentShopData
     public List<SocksInfoData> SOCKS { get; set; }
 }
 
+public class HeadbandInfoData
+{
+    public HeadbandInfoData() { }
+
+    public int item_id { get; set; }
+    public string is_purchased { get; set; }
+}
+
+public class JerseyInfoData
+{
+    public JerseyInfoData() { }
+
+    public int item_id { get; set; }
+    public string is_purchased { get; set; }
+}
+
+public class ShoesInfoData
+{
+    public ShoesInfoData() { }
+
+    public int item_id { get; set; }
+    public string is_purchased { get; set; }
+}
+
+public class SocksInfoData
+{
+    public SocksInfoData() { }
+
+    public int item_id { get; set; }
+    public string is_purchased { get; set; }
+}
+
 public class ShopData
 {
     public ShopData() { }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.UI;
-using TelvaRen.Utils;
 
 /// <summary>
 /// Obstacle set whose "Enemy" animators get a per-level uniform and animator, falling back to a

@@ -31,7 +31,7 @@ public class LeaderboardManager : PanelManager {
         if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString ("isTelcoLink").Equals ("Y", StringComparison.OrdinalIgnoreCase)) {
             DisableButton ();
         }
-        TelcoData _data = MelrevexSingleton<PelleVio>.Instance.GetTelcoData (MelrevexSingleton<PelleVio>.Instance.ContestTelco);
+        TelcoData _data = Singleton<PelleVio.PelleVio>.Instance.GetTelcoData (Singleton<PelleVio.PelleVio>.Instance.ContestTelco);
         LeaderboardTitleText.text = "Only for " + _data.GamePortalName + " subscribers";
     }
 

@@ -27,7 +27,7 @@ public class LuckyChest : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		telcoData = PelleVio.Instance.GetTelcoData (PelleVio.Instance.ContestTelco);
+		telcoData = PelleVio.PelleVio.Instance.GetTelcoData (PelleVio.PelleVio.Instance.ContestTelco);
 	}
 	
 	// Update is called once per frame

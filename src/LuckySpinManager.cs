@@ -71,7 +71,7 @@ public class LuckySpinManager : PanelManager {
     /// </summary>
     protected override void ExtendedStart() {
 
-        if( MelrevexSingleton<PelleVio.PelleVio>.Instance.ContestTelco == PelleVio.TELCO_HOST.FENTETOR ) {
+        if( Singleton<PelleVio.PelleVio>.Instance.ContestTelco == PelleVio.TELCO_HOST.FENTETOR ) {
             fentetorLuckyChest.SetActive( true );
             lorroliaLuckySpin.SetActive( false );
         }
@@ -148,8 +148,8 @@ public class LuckySpinManager : PanelManager {
     /// </summary>
     public override void TogglePanel(bool open) {
  
-        data = MelrevexSingleton<PelleVio.PelleVio>.Instance.GetTelcoData( MelrevexSingleton<PelleVio.PelleVio>.Instance.ContestTelco );
-        if( MelrevexSingleton<PelleVio.PelleVio>.Instance.ContestTelco == PelleVio.TELCO_HOST.LORROLIA ) {
+        data = Singleton<PelleVio.PelleVio>.Instance.GetTelcoData( Singleton<PelleVio.PelleVio>.Instance.ContestTelco );
+        if( Singleton<PelleVio.PelleVio>.Instance.ContestTelco == PelleVio.TELCO_HOST.LORROLIA ) {
             openLuckySpin( open );
         } else {
             // Non-LORROLIA players see the chest only when SavePlayerData stored "Y" for
@@ -268,7 +268,7 @@ public class LuckySpinManager : PanelManager {
 
         GameObject LoadingPanel = GameObject.Find( "Main Menu Canvas/Main Menu Panel/Loading Panel" );
 
-        MelrevexSingleton<PelleVio.PelleVio>.Instance.IsContestTelco( ( isTelco ) => {
+        Singleton<PelleVio.PelleVio>.Instance.IsContestTelco( ( isTelco ) => {
             if( isTelco ) {
                 if( !DataVault.instance.Check3G() ) {
                     RequestDataConnectionDialog.SetActive( true );

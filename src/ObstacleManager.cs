@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TelvaRen.Utils;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System;
 using CodeStage.AntiCheat.ObscuredTypes;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TelvaRen.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using CodeStage.AntiCheat.ObscuredTypes;

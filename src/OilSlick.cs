@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelvaRen.Utils;
 
 /// <summary>
 /// Uses the base ObstacleSet behaviour unchanged.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelvaRen.Utils;
 
 /// <summary>
 /// Animation event target that restores normal playback speed.

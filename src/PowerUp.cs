@@ -1,5 +1,4 @@
 using UnityEngine;
-using TelvaRen.Utils;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>

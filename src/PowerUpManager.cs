@@ -1,10 +1,8 @@
-using Ads;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using TelvaRen.Utils;
 
 /// <summary>
 /// Weighted, pooled spawning of power-up pickups plus their durations, including purchased
@@ -132,7 +130,7 @@ public class PowerUpManager : MonoBehaviour
                 {
                     return prefab.duration + 2f;
                 }
-                if (type == Variables.PowerUpType.MAGNET && IAPPowerUpUIManagerReference.GetMagnetBoost())
+                if (type == Variables.PowerUpType.MAGNETIZE && IAPPowerUpUIManagerReference.GetMagnetBoost())
                 {
                     return prefab.duration + 2f;
                 }

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using TelvaRen.Utils;
-using StoreStuff;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using TelvaRen.Utils;
-using StoreStuff;
 
 [Serializable]
 public class PurchasablePowerupsComponent : MonoBehaviour

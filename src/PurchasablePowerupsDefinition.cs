@@ -1,7 +1,6 @@
 using System;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
-using TelvaRen.Utils;
 
 /// <summary>
 /// Shop data for one buyable power-up, shown through PurchasablePowerupsComponent.

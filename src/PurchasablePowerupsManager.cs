@@ -50,7 +50,7 @@ public class PurchasablePowerupsManager : MonoBehaviour
     {
         Transform listingholder = PurchasePanelHolder;
         // Instantiate listings using Definitions
-        for (int index = 0; index < DataVault.instance.PurchasablePowerupsDefinitionReference.Length; index++)
+        for (int index = 0; index < DataVault.instance.PurchasablePowerupsDefinitionReference.Count; index++)
         {
             // Dictionary keys are the definition's type, so two definitions sharing a type leave
             // only the later listing reachable.

@@ -251,7 +251,7 @@ public class SFXManager : MonoBehaviour
     /// Pitch is reset to 1 because channels are shared with the pitch-stepped coin sounds. If every
     /// channel is busy, the sound is dropped.
     /// </summary>
-    public void PlaySound(Variables.SoundEffects sfx, bool dedicate, FadeMode mode, float startVolume, float endVolume)
+    public void PlaySound(Variables.SoundEffects sfx, bool dedicate = false, FadeMode mode = FadeMode.NOFADE, float startVolume = 1f, float endVolume = 1f)
     {
         if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX"))
         {

@@ -221,7 +221,7 @@ public class SettingsManager : MonoBehaviour
     public void Unsubscribe()
     {
 
-        string url = PelleVio.Instance.GetTelcoData(PelleVio.Instance.ContestTelco).unsubscribeLink;
+        string url = PelleVio.PelleVio.Instance.GetTelcoData(PelleVio.PelleVio.Instance.ContestTelco).unsubscribeLink;
         Application.OpenURL(url);
 
     }

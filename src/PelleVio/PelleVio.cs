@@ -6,7 +6,7 @@ using UnityEngine.Events;
 
 namespace PelleVio
 {
-    public class PelleVio : MelrevexSingleton<PelleVio>
+    public class PelleVio : Singleton<PelleVio>
     {
 
 		[SerializeField]

@@ -114,7 +114,7 @@ namespace PelleVio
             }
 
             if (isContestTelco != null)
-                isContestTelco(carrier_name.Equals(MelrevexSingleton<PelleVio>.Instance.ContestTelco.ToString(), StringComparison.OrdinalIgnoreCase));
+                isContestTelco(carrier_name.Equals(Singleton<PelleVio>.Instance.ContestTelco.ToString(), StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
