@@ -72,6 +72,7 @@ public class API {
 		} else {
 			provider = Variables.Providers.LORROLIA;
 		}
+		_provider = provider;
 
 
 		//Initialize according to the game's requirements

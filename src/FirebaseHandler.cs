@@ -369,6 +369,7 @@ public class FirebaseHandler : MonoBehaviour
             (resultResponse) =>
             {
                 DataVault.instance.SharedUIElement.ToggleLoading(false);
+                CallBackString(resultResponse);
             }
         );
     }

@@ -178,10 +178,23 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 		public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
 		public void SetTrigger(string name) { parameters[name] = true; TriggerSet?.Invoke(this, name); }
+
+		readonly List<(string state, float time, string function, object arg)> events = new List<(string, float, string, object)>();
+		float clock;
+		/// <summary>Host side: a clip event, sent to this object that many seconds into the state (null: the first state).</summary>
+		public void AddEvent(string state, float time, string function, object arg = null) { events.Add((state, time, function, arg)); }
+		internal void Tick()
+		{
+			float before = clock;
+			clock += (updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed;
+			foreach (var e in events.ToArray())
+				if (e.state == state && before < e.time && clock >= e.time)
+					gameObject.SendMessage(e.function, e.arg, SendMessageOptions.DontRequireReceiver);
+		}
 		public void ResetTrigger(string name) { parameters.Remove(name); }
 		public void Play(string stateName) { Play(stateName, -1, 0f); }
 		public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
-		public void Play(string stateName, int layer, float normalizedTime) { state = stateName; stateStart = Time.time - normalizedTime; }
+		public void Play(string stateName, int layer, float normalizedTime) { state = stateName; stateStart = Time.time - normalizedTime; clock = 0; }
 		public void Play(int stateNameHash, int layer, float normalizedTime) { stateStart = Time.time - normalizedTime; }
 		public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
 		public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName); }

@@ -204,11 +204,12 @@ namespace UnityEngine
 			}
 			Broadcast("Update", null);
 			RunCoroutines(false);
+			foreach (Animator a in Object.FindObjectsOfType<Animator>()) if (a.isActiveAndEnabled) a.Tick();
 			Broadcast("LateUpdate", null);
 			RunCoroutines(true);
+			SceneManagement.SceneManager.ApplyPending();
 			foreach (Object o in destroyQueue.ToList()) Object.DestroyImmediate(o);
 			destroyQueue.Clear();
-			SceneManagement.SceneManager.ApplyPending();
 		}
 
 		/// <summary>Runs frames, paced at the target frame rate, for that many seconds of real time.</summary>

@@ -152,10 +152,18 @@ namespace UnityEngine
 		internal Component ReplaceTransform(Type type)
 		{
 			if (transform.GetType() == type) return transform;
-			components.Remove(transform);
+			Transform old = transform;
+			components.Remove(old);
 			transform = (Transform)Activator.CreateInstance(type, true);
 			transform.gameObject = this;
 			components.Insert(0, transform);
+			transform.parentField = old.parentField;
+			if (old.parentField != null) old.parentField.children[old.parentField.children.IndexOf(old)] = transform;
+			transform.children.AddRange(old.children);
+			foreach (Transform child in old.children) child.parentField = transform;
+			transform.localPosition = old.localPosition;
+			transform.localRotation = old.localRotation;
+			transform.localScale = old.localScale;
 			return transform;
 		}
 		internal void RemoveComponent(Component c)
