@@ -14,6 +14,7 @@ namespace Host
 			Host.Build.Label("HighScore", canvas.transform, "0").gameObject.AddComponent<HiscoreUpdater>();
 			AccountManager account = LoginScene.AccountPanel<AccountManager>(canvas.transform);
 			Host.Build.Button("Account", canvas.transform, "Account", account, "StartProcess");
+			ShopPanels.Build(canvas.transform);
 		}
 	}
 }

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using Facebook.Unity;
+using Firebase.Messaging;
+using Host;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A fresh device (its own data folder and settings) and a fresh server stand-in, running the
+/// host's scenes as the example host does; commands are the host's typed commands.
+/// </summary>
+public class Play : IDisposable
+{
+	public readonly string Data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+	public Stubs.GameServer.GameServer Server { get; private set; }
+
+	public Play(string carrier = null, bool rooted = false, string network = null)
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA", Data);
+		Environment.SetEnvironmentVariable("GAME_CARRIER", carrier);
+		Environment.SetEnvironmentVariable("GAME_ROOTED", rooted ? "1" : null);
+		Environment.SetEnvironmentVariable("GAME_NETWORK", network);
+		Environment.SetEnvironmentVariable("GAME_SERVER", null);
+	}
+
+	/// <summary>Starts the process: scene 0, with the server stand-in started on the first start.</summary>
+	public Play Start(bool debugLauncher = false)
+	{
+		Engine.Reset();
+		PlayerPrefs.Reload();
+		FB.Reset();
+		FirebaseMessaging.Reset();
+		API.instance = null;
+		Stubs.GameServer.GameServer server = Game.Start(debugLauncher);
+		Server ??= server;
+		return this;
+	}
+
+	/// <summary>Quits the process as the host does and starts it again on the same device and server.</summary>
+	public Play Restart()
+	{
+		Engine.SendToAll("OnApplicationQuit", null);
+		PlayerPrefs.Save();
+		return Start();
+	}
+
+	public void Do(string command) { Commands.Execute(command); }
+	public void Wait(float seconds) { Engine.Run(seconds); }
+	public string Screen() { return Commands.Screen(); }
+
+	/// <summary>Runs frames until the text is on screen; fails after that many seconds.</summary>
+	public void WaitFor(string text, float seconds = 15)
+	{
+		Engine.Run(seconds, () => Screen().Contains(text));
+		Assert.Contains(text, Screen());
+	}
+
+	/// <summary>A first run through the intro, choosing tap controls, to the main menu.</summary>
+	public Play ToMenu()
+	{
+		Wait(0.1f);
+		Do("press Intro");
+		WaitFor("[Tap]");
+		Do("click Tap");
+		WaitFor("screen: Menu", 20);
+		return this;
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		Server?.Dispose();
+		Environment.SetEnvironmentVariable("GAME_SERVER", null);
+		if (Directory.Exists(Data)) Directory.Delete(Data, true);
+	}
+}

@@ -1,0 +1,159 @@
+using CodeStage.AntiCheat.ObscuredTypes;
+using Facebook.Unity;
+using Xunit;
+
+/// <summary>Jobs 1-7: launch, debug launcher, log in, telco subscription, Facebook link, name, log out.</summary>
+public class StartTests
+{
+	[Fact]
+	public void FirstLaunchAsksForControlsThenLogsInToTheMenu()
+	{
+		using Play play = new Play().Start();
+		play.Wait(0.1f);
+		play.Do("press Intro");
+		play.Wait(1.5f);
+		Assert.Contains("[Tap]", play.Screen());
+		play.Do("click Tilt");
+		play.WaitFor("screen: Menu", 20);
+		Assert.True(ObscuredPrefs.GetBool("TILT"));
+		Assert.Equal("12", Host.Commands.Find("GemCount").GetComponent<UnityEngine.UI.Text>().text);
+		Assert.NotEqual("", ObscuredPrefs.GetString("TOKEN"));
+		Assert.Equal("LORROLIA", ObscuredPrefs.GetString("VERSION"));
+		Assert.NotNull(Singleton<Utils>.Instance.PublicKeyParam);
+	}
+
+	[Fact]
+	public void LaterRunsSkipTheChoiceAndLogInWithTheStoredToken()
+	{
+		using Play play = new Play().Start().ToMenu();
+		string token = ObscuredPrefs.GetString("TOKEN");
+		play.Restart();
+		play.Do("press Intro");
+		play.WaitFor("screen: Menu", 20);
+		Assert.Equal(token, ObscuredPrefs.GetString("TOKEN"));
+	}
+
+	[Fact]
+	public void RootedDeviceIsCaughtAndGoesNoFurther()
+	{
+		using Play play = new Play(rooted: true).Start();
+		play.Do("press Intro");
+		play.Wait(3);
+		Assert.Contains("rooted device", play.Screen());
+		Assert.Contains("screen: Launch", play.Screen());
+		Assert.DoesNotContain("[Tap]", play.Screen());
+	}
+
+	[Fact]
+	public void FentetorCarrierPicksItsSkinAndApi()
+	{
+		using Play play = new Play(carrier: "Fentetor").Start().ToMenu();
+		Assert.Equal(Variables.Providers.FENTETOR, DataVault.instance.ContestProvider);
+		Assert.Equal("FENTETOR", ObscuredPrefs.GetString("VERSION"));
+		Assert.Equal("http://api.fentetor.example/api.php", API.instance.SERVER_URL);
+		Assert.Equal("8", API.instance.GAME_ID);
+	}
+
+	[Fact]
+	public void DebugLauncherWipesDataAndGoesToLogin()
+	{
+		using Play play = new Play().Start();
+		ObscuredPrefs.SetString("TOKEN", "old");
+		play.Start(debugLauncher: true);
+		play.WaitFor("screen: Login", 5);
+		Assert.Equal(3, ObscuredPrefs.GetInt("LEVEL"));
+		Assert.False(ObscuredPrefs.HasKey("TOKEN"));
+	}
+
+	[Fact]
+	public void NewerServerVersionPromptsForAnUpdate()
+	{
+		using Play play = new Play().Start();
+		play.Server.GameVersion = "1.1.0";
+		play.Do("press Intro");
+		play.WaitFor("[Tap]");
+		play.Do("click Tap");
+		play.WaitFor("A new version", 20);
+		play.Do("click UpdateApp");
+		Assert.Contains("screen: Login", play.Screen());
+	}
+
+	[Fact]
+	public void RefusedTokenAndUnreachableServerOfferReconnect()
+	{
+		using Play play = new Play().Start().ToMenu();
+		ObscuredPrefs.SetString("TOKEN", "stale");
+		play.Restart();
+		play.Do("press Intro");
+		play.WaitFor("[Reconnect]", 20);
+		Assert.False(ObscuredPrefs.HasKey("TOKEN"));
+
+		play.Server.Dispose();
+		play.Do("click Reconnect");
+		play.WaitFor("screen: Login", 10);
+		play.WaitFor("[Reconnect]", 40);
+	}
+
+	[Fact]
+	public void TelcoSubscriptionLinksTheNumberAndEachStatusIsHandled()
+	{
+		using Play play = new Play().Start().ToMenu();
+		play.Do("click Account");
+		play.Do("type MSISDNInput 60123456789");
+		play.Do("click SubmitLogin");
+		play.Wait(1);
+		Assert.Equal("Y", ObscuredPrefs.GetString("isTelcoLink"));
+		Assert.True(ObscuredPrefs.GetBool("ACCOUNTSTATUS"));
+
+		play.Do("click Account");
+		play.Do("click SubmitLogin");
+		play.WaitFor("already subscribed");
+	}
+
+	[Fact]
+	public void FacebookLinkNeedsTheEmailPermission()
+	{
+		using Play play = new Play().Start().ToMenu();
+		play.Do("click Account");
+		FB.DeclinedPermissions.Add("email");
+		play.Do("click FacebookLogin");
+		play.WaitFor("Check your Facebook email settings.");
+		Assert.False(FB.IsLoggedIn);
+
+		FB.DeclinedPermissions.Clear();
+		play.Do("click FacebookLogin");
+		play.Wait(1);
+		Assert.Equal(AccessToken.CurrentAccessToken.UserId, ObscuredPrefs.GetString("FACEBOOKID"));
+
+		FB.NextLoginFails = true;
+		FB.LogOut();
+		play.Do("click FacebookLogin");
+		play.WaitFor("Facebook login failed.");
+	}
+
+	[Fact]
+	public void ReturningPlayerWithoutANameIsAskedAndEmptyInputResubmitsTheCurrentName()
+	{
+		using Play play = new Play().Start().ToMenu();
+		ObscuredPrefs.SetBool("RETURNINGPLAYER", true);
+		play.Restart();
+		play.Do("press Intro");
+		play.WaitFor("[SubmitName]", 20);
+		string current = ObscuredPrefs.GetString("DISPLAYNAME");
+		play.Do("click SubmitName");
+		play.WaitFor("Name successfully updated!");
+		Assert.True(ObscuredPrefs.GetBool("NAMEUPDATED"));
+		Assert.Equal(current, ObscuredPrefs.GetString("DISPLAYNAME"));
+	}
+
+	[Fact]
+	public void LogoutForgetsTheAccount()
+	{
+		using Play play = new Play().Start().ToMenu();
+		play.Do("click Account");
+		play.Do("click Logout");
+		Assert.Contains("You have successfully logged out.", play.Screen());
+		Assert.False(ObscuredPrefs.HasKey("TOKEN"));
+		Assert.False(ObscuredPrefs.HasKey("USERID"));
+	}
+}
