@@ -56,14 +56,18 @@ public class Play : IDisposable
 		Assert.Contains(text, Screen());
 	}
 
-	/// <summary>A first run through the intro, choosing tap controls, to the main menu.</summary>
+	/// <summary>Through the intro (choosing tap controls on a first run) to the main menu.</summary>
 	public Play ToMenu()
 	{
 		Wait(0.1f);
 		Do("press Intro");
-		WaitFor("[Tap]");
-		Do("click Tap");
+		if (!CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("TILT"))
+		{
+			WaitFor("[Tap]");
+			Do("click Tap");
+		}
 		WaitFor("screen: Menu", 20);
+		Wait(0.2f);
 		return this;
 	}
 

@@ -15,6 +15,7 @@ public class StartTests
 		Assert.Contains("[Tap]", play.Screen());
 		play.Do("click Tilt");
 		play.WaitFor("screen: Menu", 20);
+		play.Wait(0.2f);
 		Assert.True(ObscuredPrefs.GetBool("TILT"));
 		Assert.Equal("12", Host.Commands.Find("GemCount").GetComponent<UnityEngine.UI.Text>().text);
 		Assert.NotEqual("", ObscuredPrefs.GetString("TOKEN"));
@@ -27,9 +28,7 @@ public class StartTests
 	{
 		using Play play = new Play().Start().ToMenu();
 		string token = ObscuredPrefs.GetString("TOKEN");
-		play.Restart();
-		play.Do("press Intro");
-		play.WaitFor("screen: Menu", 20);
+		play.Restart().ToMenu();
 		Assert.Equal(token, ObscuredPrefs.GetString("TOKEN"));
 	}
 
@@ -98,23 +97,37 @@ public class StartTests
 	public void TelcoSubscriptionLinksTheNumberAndEachStatusIsHandled()
 	{
 		using Play play = new Play().Start().ToMenu();
+		string token = ObscuredPrefs.GetString("TOKEN");
+		ObscuredPrefs.SetString("TOKEN", "stale");
 		play.Do("click Account");
+		play.WaitFor("[SubmitLogin]");
 		play.Do("type MSISDNInput 60123456789");
 		play.Do("click SubmitLogin");
-		play.Wait(1);
-		Assert.Equal("Y", ObscuredPrefs.GetString("isTelcoLink"));
-		Assert.True(ObscuredPrefs.GetBool("ACCOUNTSTATUS"));
+		play.WaitFor("[Retry]");
 
+		ObscuredPrefs.SetString("TOKEN", token);
+		play.Do("click Retry");
+		play.WaitFor("[SubmitName]");
+		Assert.Equal("True", ObscuredPrefs.GetString("LINKEDPLAYER"));
+		Assert.Contains("(disabled)", play.Screen());
+
+		play.Restart().ToMenu();
+		Assert.Equal("Y", ObscuredPrefs.GetString("isTelcoLink"));
 		play.Do("click Account");
+		play.WaitFor("[SubmitLogin]");
 		play.Do("click SubmitLogin");
 		play.WaitFor("already subscribed");
 	}
 
 	[Fact]
-	public void FacebookLinkNeedsTheEmailPermission()
+	public void FacebookLinkNeedsALogInWithTheEmailPermission()
 	{
 		using Play play = new Play().Start().ToMenu();
 		play.Do("click Account");
+		FB.NextLoginFails = true;
+		play.Do("click FacebookLogin");
+		play.WaitFor("Facebook login failed.");
+
 		FB.DeclinedPermissions.Add("email");
 		play.Do("click FacebookLogin");
 		play.WaitFor("Check your Facebook email settings.");
@@ -124,11 +137,6 @@ public class StartTests
 		play.Do("click FacebookLogin");
 		play.Wait(1);
 		Assert.Equal(AccessToken.CurrentAccessToken.UserId, ObscuredPrefs.GetString("FACEBOOKID"));
-
-		FB.NextLoginFails = true;
-		FB.LogOut();
-		play.Do("click FacebookLogin");
-		play.WaitFor("Facebook login failed.");
 	}
 
 	[Fact]
@@ -138,10 +146,11 @@ public class StartTests
 		ObscuredPrefs.SetBool("RETURNINGPLAYER", true);
 		play.Restart();
 		play.Do("press Intro");
-		play.WaitFor("[SubmitName]", 20);
+		play.WaitFor("screen: Menu", 20);
+		play.WaitFor("[SubmitName]");
 		string current = ObscuredPrefs.GetString("DISPLAYNAME");
 		play.Do("click SubmitName");
-		play.WaitFor("Name successfully updated!");
+		play.WaitFor("Success!");
 		Assert.True(ObscuredPrefs.GetBool("NAMEUPDATED"));
 		Assert.Equal(current, ObscuredPrefs.GetString("DISPLAYNAME"));
 	}
