@@ -207,9 +207,13 @@ public class MenuManager : MonoBehaviour
     }
 
     public void ToggleMainMenu(bool show) {
+        PrepButtons(show, true);
+        CleanAndStartAnimationRoutine(AnimateMainMenu(show, true));
     }
 
     public void ToggleMainMenuNoSound(bool show) {
+        PrepButtons(show, false);
+        CleanAndStartAnimationRoutine(AnimateMainMenu(show, false));
     }
 
     void PrepButtons(bool show, bool sound) {

@@ -79,6 +79,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static bool operator ==(ObscuredString a, ObscuredString b) { return ReferenceEquals(a, b) || (a is object && b is object && a.value == b.value); }
 		public static bool operator !=(ObscuredString a, ObscuredString b) { return !(a == b); }
 		public override bool Equals(object o) { return o is ObscuredString other && value == other.value; }
+		public bool Equals(ObscuredString other) { return other is object && value == other.value; }
 		public override int GetHashCode() { return value == null ? 0 : value.GetHashCode(); }
 		public override string ToString() { return value; }
 	}

@@ -35,6 +35,21 @@ namespace Stubs.GameServer
         /// <summary>The version get_game_info names; a newer one makes the game prompt for an update.</summary>
         public string GameVersion { get; set; } = "1.0.0";
 
+        /// <summary>Test hook: the leaderboard then holds only COUNT subscribed players, "Runner 1" first (COUNT * 100) to "Runner COUNT" (100).</summary>
+        public void SeedBoard(int count)
+        {
+            lock (gate)
+            {
+                foreach (var p in players.Values) p.Best = 0;
+                for (int i = 1; i <= count; i++)
+                {
+                    var p = NewPlayer(nextUserId++);
+                    p.Name = "Runner " + i; p.NameUpdated = true; p.Telco = true;
+                    Record(p, (count + 1 - i) * 100);
+                }
+            }
+        }
+
         GameServer(HttpListener listener, string url)
         {
             this.listener = listener;

@@ -43,7 +43,8 @@ namespace UnityEngine
 		protected static object Invoke(Type type, object target, string method, object[] args)
 		{
 			object[] plain = args.Select(Unwrap).ToArray();
-			MethodInfo m = type.GetMethods().FirstOrDefault(x => x.Name == method && x.IsStatic == (target == null) && x.GetParameters().Length == plain.Length);
+			MethodInfo m = type.GetMethods().Where(x => x.Name == method && x.IsStatic == (target == null) && x.GetParameters().Length == plain.Length)
+				.OrderByDescending(x => x.GetParameters().Zip(plain, (p, a) => a == null || p.ParameterType.IsInstanceOfType(a)).All(fits => fits)).FirstOrDefault(); // the overload the arguments fit
 			if (m == null) throw new Exception("java.lang.NoSuchMethodError: " + method);
 			return Wrap(m.Invoke(target, plain));
 		}

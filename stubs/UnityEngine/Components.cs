@@ -95,8 +95,9 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public Material material = new Material((Shader)null);
+		[SerializeField] Material[] more = new Material[0]; // the materials after the first, one per further sub-mesh
 		public Material sharedMaterial { get { return material; } set { material = value; } }
-		public Material[] materials { get { return new[] { material }; } set { material = value.Length > 0 ? value[0] : null; } }
+		public Material[] materials { get { var all = new Material[more.Length + 1]; all[0] = material; more.CopyTo(all, 1); return all; } set { material = value.Length > 0 ? value[0] : null; more = value.Length > 1 ? value[1..] : new Material[0]; } }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer

@@ -28,7 +28,8 @@ namespace UnityEngine.Events
 			if (!target) return;
 			MethodInfo m = null;
 			for (Type t = target.GetType(); t != null && m == null; t = t.BaseType)
-				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length == (argumentKind == 0 && dynamicArg == null ? 0 : 1));
+				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).Where(x => x.Name == methodName && (x.GetParameters().Length == (argumentKind == 0 && dynamicArg == null ? 0 : 1) || argumentKind == 0 && x.GetParameters().Length == 0))
+					.OrderByDescending(x => x.GetParameters().Length).FirstOrDefault(); // a typed event may also call a method without arguments
 			if (m == null) throw new MissingMethodException(target.GetType().Name, methodName);
 			object arg = argumentKind == 1 ? stringArgument : argumentKind == 2 ? intArgument : argumentKind == 3 ? boolArgument : dynamicArg;
 			m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
@@ -206,6 +207,8 @@ namespace UnityEngine.UI
 		public float horizontalNormalizedPosition { get; set; }
 		public float verticalNormalizedPosition { get; set; } = 1f;
 		public Vector2 velocity { get; set; }
+		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		public virtual void OnBeginDrag(PointerEventData eventData) { }
 		public virtual void OnDrag(PointerEventData eventData)
 		{
@@ -213,6 +216,7 @@ namespace UnityEngine.UI
 			Vector2 size = content != null ? content.sizeDelta : view;
 			if (horizontal && size.x > view.x) horizontalNormalizedPosition = Mathf.Clamp01(horizontalNormalizedPosition - eventData.delta.x / (size.x - view.x));
 			if (vertical && size.y > view.y) verticalNormalizedPosition = Mathf.Clamp01(verticalNormalizedPosition - eventData.delta.y / (size.y - view.y));
+			onValueChanged.Invoke(new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition));
 		}
 		public virtual void OnEndDrag(PointerEventData eventData) { }
 	}
