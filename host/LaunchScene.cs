@@ -67,7 +67,7 @@ namespace Host
 			sound.ErrorClip = Host.Build.Clip("error");
 			sound.channels = Enumerable.Range(0, 4).Select(i => new Channel { Source = Host.Build.Add<AudioSource>("Channel" + i, sound.transform) }).ToList();
 			sound.bgmReferences = Enum.GetValues(typeof(Variables.BackgroundMusic)).Cast<Variables.BackgroundMusic>().Select(m => new BGMReference { BGM = m, Clip = Host.Build.Clip(m.ToString().ToLowerInvariant()) }).ToList();
-			sound.sfxReferences = Enum.GetValues(typeof(Variables.SoundEffects)).Cast<Variables.SoundEffects>().Select(e => new SFXReference { SFX = e, Clip = Host.Build.Clip(e.ToString().ToLowerInvariant()) }).ToList();
+			sound.sfxReferences = Enum.GetValues(typeof(Variables.SoundEffects)).Cast<Variables.SoundEffects>().Select(e => new SFXReference { SFX = e, Clip = Host.Build.Clip(e.ToString().ToLowerInvariant(), 1f) }).ToList();
 
 			vault.SharedUIElement = SharedScreens(root.transform, vault);
 

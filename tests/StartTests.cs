@@ -150,8 +150,9 @@ public class StartTests
 		play.WaitFor("[SubmitName]");
 		string current = ObscuredPrefs.GetString("DISPLAYNAME");
 		play.Do("click SubmitName");
-		play.WaitFor("Success!");
+		UnityEngine.Engine.Run(10, () => ObscuredPrefs.GetBool("NAMEUPDATED"));
 		Assert.True(ObscuredPrefs.GetBool("NAMEUPDATED"));
+		Assert.DoesNotContain("[SubmitName]", play.Screen());
 		Assert.Equal(current, ObscuredPrefs.GetString("DISPLAYNAME"));
 	}
 

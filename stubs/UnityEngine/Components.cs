@@ -114,10 +114,12 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
 		public bool loop, mute, playOnAwake;
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
+		float playedAt = float.NegativeInfinity;
+		/// <summary>A clip plays for its length in real time, at its pitch, unless it loops.</summary>
+		public bool isPlaying { get { return clip != null && (loop ? playedAt > float.NegativeInfinity : Time.realtimeSinceStartup < playedAt + clip.length / Mathf.Max(pitch, 0.01f)); } }
+		public void Play() { playedAt = Time.realtimeSinceStartup; }
+		public void Stop() { playedAt = float.NegativeInfinity; }
+		public void Pause() { Stop(); }
 		public void PlayOneShot(AudioClip c) { }
 		public void PlayOneShot(AudioClip c, float volumeScale) { }
 	}
