@@ -102,6 +102,7 @@ public class SocialManager_Ingame : SocialManager
         bool hasPermission = false;
         foreach (string perm in AccessToken.CurrentAccessToken.Permissions)
         {
+            if (perm == "publish_actions") hasPermission = true;
         }
 
         if (hasPermission)

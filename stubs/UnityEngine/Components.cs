@@ -179,7 +179,7 @@ namespace UnityEngine
 		public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
 		public void SetTrigger(string name) { parameters[name] = true; TriggerSet?.Invoke(this, name); }
 
-		readonly List<(string state, float time, string function, object arg)> events = new List<(string, float, string, object)>();
+		[SerializeField] List<(string state, float time, string function, object arg)> events = new List<(string, float, string, object)>();
 		float clock;
 		/// <summary>Host side: a clip event, sent to this object that many seconds into the state (null: the first state).</summary>
 		public void AddEvent(string state, float time, string function, object arg = null) { events.Add((state, time, function, arg)); }

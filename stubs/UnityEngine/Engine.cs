@@ -172,6 +172,16 @@ namespace UnityEngine
 		}
 		public static void SendToAll(string message, object arg) { Broadcast(message, arg); }
 
+		/// <summary>Awake and Start for what came since, so a behaviour made in a fixed step starts before its first FixedUpdate.</summary>
+		static void StartPending()
+		{
+			foreach (MonoBehaviour m in LiveBehaviours())
+			{
+				if (!m.awoken) Awaken(m);
+				if (!m.started && m.isActiveAndEnabled) { m.started = true; Messages.Send(m, "Start", null); }
+			}
+		}
+
 		/// <summary>One frame of the player loop.</summary>
 		public static void Frame()
 		{
@@ -181,17 +191,14 @@ namespace UnityEngine
 				try { a(); } catch (Exception e) { Debug.LogException(e); }
 			}
 			BeforeFrame?.Invoke();
-			foreach (MonoBehaviour m in LiveBehaviours())
-			{
-				if (!m.awoken) Awaken(m);
-				if (!m.started && m.isActiveAndEnabled) { m.started = true; Messages.Send(m, "Start", null); }
-			}
+			StartPending();
 			if (Time.timeScale > 0)
 			{
 				fixedAccumulator += Time.deltaTime;
 				while (fixedAccumulator >= Time.fixedDeltaTime)
 				{
 					fixedAccumulator -= Time.fixedDeltaTime;
+					StartPending();
 					Broadcast("FixedUpdate", null);
 					foreach (var step in fixedSteps.ToList()) step(Time.fixedDeltaTime);
 				}

@@ -21,6 +21,7 @@ namespace UnityEngine.Events
 		public string stringArgument;
 		public int intArgument;
 		public bool boolArgument;
+		public Object objectArgument;
 		public int argumentKind;
 
 		internal void Invoke(object dynamicArg)
@@ -30,7 +31,7 @@ namespace UnityEngine.Events
 			for (Type t = target.GetType(); t != null && m == null; t = t.BaseType)
 				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length == (argumentKind == 0 && dynamicArg == null ? 0 : 1));
 			if (m == null) throw new MissingMethodException(target.GetType().Name, methodName);
-			object arg = argumentKind == 1 ? stringArgument : argumentKind == 2 ? intArgument : argumentKind == 3 ? boolArgument : dynamicArg;
+			object arg = argumentKind == 1 ? stringArgument : argumentKind == 2 ? intArgument : argumentKind == 3 ? boolArgument : argumentKind == 4 ? objectArgument : dynamicArg;
 			m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
 		}
 	}
@@ -44,6 +45,7 @@ namespace UnityEngine.Events
 		public void AddPersistentListener(Object target, string methodName, string argument) { m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, stringArgument = argument, argumentKind = 1 }); }
 		public void AddPersistentListener(Object target, string methodName, int argument) { m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, intArgument = argument, argumentKind = 2 }); }
 		public void AddPersistentListener(Object target, string methodName, bool argument) { m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, boolArgument = argument, argumentKind = 3 }); }
+		public void AddPersistentListener(Object target, string methodName, Object argument) { m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, objectArgument = argument, argumentKind = 4 }); }
 		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
 		protected void InvokePersistent(object arg)
 		{
