@@ -55,7 +55,7 @@ public class GameTests
 			return until();
 		});
 		play.Do("tilt 0");
-		if (seconds > 1) Assert.True(until());
+		Assert.True(until());
 	}
 
 	[Fact]
@@ -222,13 +222,19 @@ public class GameTests
 		Assert.Contains("\"total\":\"" + score + "\"", board);
 	}
 
+	/// <summary>Runs straight into the first rocks and declines the revive.</summary>
+	static void CrashToGameOver(Play play)
+	{
+		play.Do("click TapToStart");
+		play.WaitFor("[NoThanks]", 5);
+		play.Do("click NoThanks");
+	}
+
 	[Fact]
 	public void UploadWithoutAnActiveSubscriptionIsRefused()
 	{
 		using Play play = Enter();
-		play.Do("click TapToStart");
-		play.WaitFor("[NoThanks]", 5);
-		play.Do("click NoThanks");
+		CrashToGameOver(play);
 		play.Do("click UploadScore");
 		play.WaitFor("Your subscription has expired.");
 		Assert.Contains("Subscribe to join the tournament leaderboard.", play.Screen());
@@ -284,9 +290,7 @@ public class GameTests
 	public void ScreenshotIsSharedToFacebookOnlyWithThePublishPermission()
 	{
 		using Play play = Enter();
-		play.Do("click TapToStart");
-		play.WaitFor("[NoThanks]", 5);
-		play.Do("click NoThanks");
+		CrashToGameOver(play);
 		play.Do("click ShareScore");
 		Assert.Contains("ShareScoreText: " + Text("FinalScore"), play.Screen());
 		play.Do("type Caption My best run!");

@@ -242,6 +242,7 @@ namespace UnityEngine
 			while (mainThread.TryDequeue(out _)) { }
 			QuitRequested = false;
 			Physics.Forget();
+			SceneManagement.SceneManager.Forget();
 			MainThreadId = Thread.CurrentThread.ManagedThreadId;
 			Time.Reset();
 		}

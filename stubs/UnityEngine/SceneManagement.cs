@@ -42,6 +42,9 @@ namespace UnityEngine.SceneManagement
 		}
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(IndexOf(sceneName)); }
 
+		/// <summary>Drops the loads still waiting (a fresh process).</summary>
+		internal static void Forget() { pending.Clear(); }
+
 		/// <summary>Loads now (the host's start and the end of each frame).</summary>
 		public static void Load(int index)
 		{
