@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -80,13 +79,17 @@ public class GameTests
 		Assert.True(Z > z + 20);
 	}
 
-	/// <summary>Buys a boost before the run, as a returning player picking boosts does.</summary>
+	/// <summary>Buys a boost before the run (none in stock), toggles it off and on again, and goes.</summary>
 	static void Buy(Play play, string boost)
 	{
 		play.Do("click " + boost);
 		play.WaitFor("Buy [" + boost.ToUpperInvariant() + "] for ");
 		play.Do("click BuyBoost");
 		play.WaitFor("ON 0");
+		play.Do("click " + boost);
+		Assert.Equal("1", Text(boost + "Count"));
+		play.Do("click " + boost);
+		Assert.Equal("0", Text(boost + "Count"));
 		play.Do("click Go");
 		play.WaitFor("[TapToStart]");
 		play.Wait(0.5f);
@@ -167,7 +170,7 @@ public class GameTests
 		Run(play, () => Z > 900, target: Ahead<CoinTrigger>());
 		Assert.True(Coins > coins);
 		Assert.InRange(Score - score - 2 * (Z - z) - 300 * (Coins - coins), -10, 1);
-		Assert.True(Host.Commands.Find("BONUSBar").GetComponent<LayoutElement>().preferredWidth > 0);
+		Assert.All(new[] { "BOOSTBar", "BONUSBar" }, bar => Assert.True(Host.Commands.Find(bar).GetComponent<LayoutElement>().preferredWidth > 0));
 		Run(play, () => Time.time - boosted > 3);
 		Assert.True(Active("BoostEffect"));
 	}
