@@ -272,7 +272,9 @@ namespace Host
 			Host.Build.Button("ResumeGame", control.PauseUI.transform, "Resume", control, "TogglePauseGame", false);
 			Host.Build.Button("RestartRun", control.PauseUI.transform, "Restart", control, "DoRestart");
 			Host.Build.Button("QuitToMenu", control.PauseUI.transform, "Main menu", control, "LoadScene", "Menu");
-			// TODO: MenuScene.SettingsPanel(control.PauseUI.transform) once the Menu scene's builder exists (it calls ControlCenter.ToggleTilt/ToggleVibrate).
+			SlideInPanelManager settings = MenuScene.SettingsPanel(ui);
+			control.settingsManager = settings.GetComponent<SettingsManager>();
+			Host.Build.Button("Settings", control.PauseUI.transform, "Settings", settings, "TogglePanel", true);
 			control.ResumePanel = Host.Build.Panel("ResumePanel", ui, false);
 			Host.Build.Label("ResumeText", control.ResumePanel.transform, "Ready?");
 			Host.Build.Button("ResumeRun", control.ResumePanel.transform, "Go!", control, "DoRevive");

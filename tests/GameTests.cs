@@ -115,6 +115,24 @@ public class GameTests
 	}
 
 	[Fact]
+	public void TapControlsSteerWithTheArrowsAndAPressWhileMovingJumps()
+	{
+		using Play play = Enter(setup: p => ObscuredPrefs.SetBool("TILT", false));
+		play.Do("click TapToStart");
+		play.Do("press Right");
+		play.Wait(0.4f);
+		float x = Player.transform.position.x;
+		Assert.True(x > 2);
+		play.Do("press Left");
+		play.Wait(0.1f);
+		Assert.True(Player.playerAnimator.GetCurrentAnimatorStateInfo(0).IsName("jump"));
+		play.Do("release Left");
+		play.Do("press Left");
+		play.Wait(0.4f);
+		Assert.True(Player.transform.position.x < x);
+	}
+
+	[Fact]
 	public void TiltSteersJumpsClearRocksAndTheCameraDistanceBarAndStadiumFollow()
 	{
 		using Play play = Enter();
