@@ -159,7 +159,7 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		public static string deviceModel { get { return "Pixel 7"; } }
-		public static string deviceUniqueIdentifier { get { return Environment.MachineName.GetHashCode().ToString("x8") + "device"; } }
+		public static string deviceUniqueIdentifier { get { return "device-" + Environment.MachineName.ToLowerInvariant(); } }
 		public static string operatingSystem { get { return "Android OS 13 / API-33"; } }
 	}
 
