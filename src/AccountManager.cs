@@ -560,6 +560,7 @@ public class AccountManager : PanelManager {
 				switch (data.status) {
 				case "200":
 					ObscuredPrefs.SetBool ("NAMEUPDATED", true);
+					ObscuredPrefs.SetString ("DISPLAYNAME", finalName);
 					ObscuredPrefs.Save ();
 					DataVault.instance.SharedUIElement.ShowMessage ("Name successfully updated!");
 					NameUpdateTab.SetActive (false);

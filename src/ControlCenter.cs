@@ -572,7 +572,7 @@ public class ControlCenter : MonoBehaviour {
     }
     
     public void ToggleVibrate() {
-        vibrate = ObscuredPrefs.GetBool("VIBRATION");
+        vibrate = ObscuredPrefs.GetBool("VIBRATION", true);
         ImpalerCollider.GetComponent<Impaler>().vibrate = vibrate;
     }
     public void ToggleTilt() {

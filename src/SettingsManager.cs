@@ -189,7 +189,7 @@ public class SettingsManager : MonoBehaviour
     public void ToggleVibrate()
     {
         SFXManager.instance.PlaySound(Variables.SoundEffects.MENUSELECT, false, SFXManager.FadeMode.NOFADE, 1f, 1f);
-        if (ObscuredPrefs.GetBool("VIBRATION"))
+        if (ObscuredPrefs.GetBool("VIBRATION", true))
         {
             ObscuredPrefs.SetBool("VIBRATION", false);
         }

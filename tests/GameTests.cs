@@ -255,6 +255,7 @@ public class GameTests
 	public void UploadWithoutAnActiveSubscriptionIsRefused()
 	{
 		using Play play = Enter();
+		Assert.True(Player.vibrate); // as the settings icon shows a new player
 		CrashToGameOver(play);
 		play.Do("click UploadScore");
 		play.WaitFor("Your subscription has expired.");

@@ -145,12 +145,14 @@ public class MenuTests
 		Assert.Contains("[ControlsToggle] TAP", play.Screen());
 		Assert.DoesNotContain("[Unsubscribe]", play.Screen());
 		SettingsManager settings = Object.FindObjectOfType<SettingsManager>();
+		AssertShows(true, settings.VIBButton, "vibration");
 		foreach (string toggle in new[] { "MusicToggle", "SoundToggle", "VibrationToggle", "ControlsToggle" }) play.Do("click " + toggle);
 		Assert.False(ObscuredPrefs.GetBool("BGM"));
 		Assert.False(ObscuredPrefs.GetBool("SFX"));
 		AssertShows(false, settings.BGMButton, "music");
 		AssertShows(false, settings.SFXButton, "sound");
-		AssertShows(ObscuredPrefs.GetBool("VIBRATION"), settings.VIBButton, "vibration");
+		Assert.False(ObscuredPrefs.GetBool("VIBRATION", true));
+		AssertShows(false, settings.VIBButton, "vibration");
 		Assert.Contains("[ControlsToggle] TILT", play.Screen());
 		Assert.All(SFXManager.instance.channels, c => Assert.True(c.Source.mute));
 		play.Wait(0.5f);

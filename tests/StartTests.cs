@@ -140,7 +140,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void ReturningPlayerWithoutANameIsAskedAndEmptyInputResubmitsTheCurrentName()
+	public void ReturningPlayerWithoutANameIsAskedAndTheNewNameShowsOnTheLeaderboard()
 	{
 		using Play play = new Play().Start().ToMenu();
 		ObscuredPrefs.SetBool("RETURNINGPLAYER", true);
@@ -148,12 +148,14 @@ public class StartTests
 		play.Do("press Intro");
 		play.WaitFor("screen: Menu", 20);
 		play.WaitFor("[SubmitName]");
-		string current = ObscuredPrefs.GetString("DISPLAYNAME");
+		play.Do("type NameInput Keeper Kim");
 		play.Do("click SubmitName");
 		UnityEngine.Engine.Run(10, () => ObscuredPrefs.GetBool("NAMEUPDATED"));
 		Assert.True(ObscuredPrefs.GetBool("NAMEUPDATED"));
 		Assert.DoesNotContain("[SubmitName]", play.Screen());
-		Assert.Equal(current, ObscuredPrefs.GetString("DISPLAYNAME"));
+		Assert.Equal("Keeper Kim", ObscuredPrefs.GetString("DISPLAYNAME"));
+		play.Do("click Rankings");
+		play.WaitFor("Rank: ---\nPlayer: Keeper Kim");
 	}
 
 	[Fact]
