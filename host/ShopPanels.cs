@@ -55,9 +55,6 @@ namespace Host
 			builder.manager = gems;
 			builder.StoreFront = front;
 			builder.ListingPrefab = listing;
-			Button open = B.Button("GemShopButton", canvas, "Gems", builder, "LoadStoreFront");
-			B.Wire(open.onClick, gems, "UpdateCurrencyCounters");
-			B.Wire(open.onClick, gems, "TogglePanel", true);
 			return gems;
 		}
 

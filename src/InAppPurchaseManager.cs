@@ -26,6 +26,15 @@ public class InAppPurchaseManager : PanelManager {
 		BuyItemEvent.Invoke();
 	}
 
+	/// <summary>Whichever button opens the shop, the store front is built (once) and the counters read.</summary>
+	protected override void OpenPanel() {
+		StoreBuilder builder = GetComponent<StoreBuilder>();
+		if (builder != null) {
+			builder.LoadStoreFront();
+		}
+		UpdateCurrencyCounters();
+	}
+
 	public void UpdateCurrencyCounters() {
 		foreach (Text counter in CurrencyCounters) {
 			counter.text = ObscuredPrefs.GetInt("premium_leagueofstrikers", 0).ToString();

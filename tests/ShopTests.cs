@@ -32,7 +32,7 @@ public class ShopTests
 	public void GemShopListsPacksAndCarrierBillingLeavesThemUnpaid()
 	{
 		using Play play = Menu();
-		play.Do("click GemShopButton");
+		play.Do("click BuyGems");
 		Assert.Contains("[10_gem] Pouch of Gems Gems x 10 RM 1.00", play.Screen());
 		Assert.Contains("[50_gem] Bag of Gems Gems x 50 RM 4.50", play.Screen());
 		Assert.Contains("GemShopGems: 12", play.Screen());
@@ -49,7 +49,9 @@ public class ShopTests
 	{
 		using Play play = Menu();
 		play.Server.BillingPays = true;
-		play.Do("click GemShopButton");
+		play.Do("click Shop");
+		play.WaitFor("[10_gem]", 2);
+		Assert.Contains("GemShopGems: 12", play.Screen());
 		play.Do("click 10_gem");
 		play.Do("click ConfirmBuy");
 		play.WaitFor("Purchase successful!");
