@@ -90,7 +90,7 @@ namespace Host
 			LevelManager levels = Host.Build.Add<LevelManager>("LevelManager");
 			levels.Stages = Enumerable.Range(0, sets.Count + 1).Select(i => new LevelManager.Stage
 			{
-				PowerUpStartCount = 3, ObstacleStartCount = 4, DistanceThreshold = 1400 + 100 * i, ReviveCost = 1 + i / 2,
+				PowerUpStartCount = 3, ObstacleStartCount = 4, DistanceThreshold = 1400 + 100 * i, ReviveCost = 1,
 				PowerUpGap = 250, ObstacleGap = 220, PowerUpStartPosition = 50, ObstacleStartPosition = 200, CarSpeed = 3f + 0.1f * i,
 				ObstaclePrefabList = sets.Where((s, k) => k == i || i == sets.Count).ToList(),
 			}).ToList();
@@ -287,7 +287,7 @@ namespace Host
 			revive.ReviveCostCounters = new List<Text> { Host.Build.Label("ReviveCost", revive.RevivePanel.transform, "0") };
 			Host.Build.Label("GemsLeftText", revive.RevivePanel.transform, "Your gems:");
 			revive.GemRemaining = Host.Build.Label("GemRemaining", revive.RevivePanel.transform, "0");
-			Host.Build.Button("Revive", revive.RevivePanel.transform, "Revive", control, "SetupRevive");
+			Host.Build.Button("Revive", revive.RevivePanel.transform, "Revive", gemShop, "Revive");
 			Host.Build.Button("NoThanks", revive.RevivePanel.transform, "No thanks", revive, "GameOver");
 			revive.GameOverPanel = Host.Build.Panel("GameOverPanel", ui, false);
 			Transform over = revive.GameOverPanel.transform;
@@ -304,6 +304,7 @@ namespace Host
 			Host.Build.Wire(account.GameOverEvent, score, "UpdateScoreUI");
 			account.UploadScoreButton = Host.Build.Button("UploadScore", over, "Upload score", score, "SendScoreSecure");
 			account.UploadScoreText = account.UploadScoreButton.GetComponentInChildren<Text>();
+			MenuScene.Leaderboard(ui, account);
 
 			// Sharing the score's screenshot to Facebook.
 			SocialManager_Ingame social = Host.Build.Add<SocialManager_Ingame>("SocialManager", ui);

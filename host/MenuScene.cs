@@ -130,7 +130,7 @@ namespace Host
 			return slide;
 		}
 
-		static LeaderboardManager Leaderboard(Transform parent, AccountManager account)
+		public static LeaderboardManager Leaderboard(Transform parent, AccountManager account)
 		{
 			LeaderboardManager board = Host.Build.Add<LeaderboardManager>("LeaderboardManager", parent);
 			board.UIBlocker = Host.Build.Panel("LeaderboardBlocker", parent, false);

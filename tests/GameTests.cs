@@ -225,14 +225,22 @@ public class GameTests
 		Run(play, () => !Active("Shield"), 5, "-");
 		Assert.Contains(Object.FindObjectsOfType<EnemyAI>(), e => e.AttachedAnimator.GetBool("knocked"));
 		play.WaitFor("[Revive]", 5);
-		Assert.Contains("ReviveCost: 3", play.Screen());
+		Assert.Contains("ReviveCost: 1", play.Screen());
 		Assert.Contains("GemRemaining: 9", play.Screen());
 		Assert.Equal(1, Player.playerAnimator.GetFloat("deathmode"));
 		play.Do("click Revive");
+		play.WaitFor("[ResumeRun]", 5);
+		Assert.Equal(8, ObscuredPrefs.GetInt("premium_leagueofstrikers"));
+		Assert.Contains("\"credit\":8,", new HttpClient().GetStringAsync(play.Server.Url + "/?c=do_login_token&token=" + ObscuredPrefs.GetString("TOKEN")).Result);
 		play.Do("click ResumeRun");
 		Assert.False(Player.isDead());
 		play.WaitFor("[Revive]", 5);
 		Assert.Equal(1, ObscuredPrefs.GetInt("REVIVECOUNT"));
+		ObscuredPrefs.SetInt("premium_leagueofstrikers", 0);
+		play.Do("click Revive");
+		Assert.Contains("Not enough gems.", play.Screen());
+		Assert.Contains("[Revive]", play.Screen());
+		play.Do("click CloseGemShop");
 		play.Do("click NoThanks");
 		string score = Text("FinalScore");
 		Assert.Contains("Game over", play.Screen());
@@ -252,7 +260,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void UploadWithoutAnActiveSubscriptionIsRefused()
+	public void UploadWithoutAnActiveSubscriptionIsRefusedAndSubscribingThereOpensTheLeaderboard()
 	{
 		using Play play = Enter();
 		Assert.True(Player.vibrate); // as the settings icon shows a new player
@@ -261,6 +269,11 @@ public class GameTests
 		play.WaitFor("Your subscription has expired.");
 		Assert.Contains("Subscribe to join the tournament leaderboard.", play.Screen());
 		Assert.False(ObscuredPrefs.GetBool("ACCOUNTSTATUS", true));
+		play.Do("click ConfirmSubscription");
+		play.WaitFor("[SubmitName]");
+		play.Do("type NameInput Keeper Kim");
+		play.Do("click SubmitName");
+		play.WaitFor("Rank: ---\nPlayer: Keeper Kim");
 	}
 
 	[Fact]
