@@ -181,10 +181,16 @@ namespace Host
 			GameObject chestButton = B.Button("LuckyChestButton", canvas, "Lucky Chest", spin, "TogglePanel", true).gameObject;
 			chestButton.SetActive(false);
 			B.Set(spin, "fentetorLuckyChest", chestButton);
-			spin.NameUpdateTab = canvas.Find("AccountPanel/NameUpdateTab")?.gameObject;
 
 			spin.FentetorUnsubscribePanel = Dialog("Unsubscribed", canvas, "Subscribe with your Fentetor number to open lucky chests.");
 			B.Button("TelcoLogin", spin.FentetorUnsubscribePanel.transform, "Subscribe", spin, "DologinTelco");
+			// The new subscriber's name prompt: its field fills the account manager's, whose name update hides it.
+			AccountManager account = canvas.Find("AccountManager").GetComponent<AccountManager>();
+			spin.NameUpdateTab = B.Panel("ChestNameTab", canvas, false);
+			B.Label("ChestNameText", spin.NameUpdateTab.transform, "Choose your player name");
+			B.Wire(B.Input("ChestNameInput", spin.NameUpdateTab.transform).onEndEdit, account.NameInputField, "set_text");
+			B.Button("SubmitChestName", spin.NameUpdateTab.transform, "OK", account, "DoUpdateName");
+			B.Wire(account.UpdateNameSuccessEvent, spin.NameUpdateTab, "SetActive", false);
 			spin.RequestDataConnectionDialog = Dialog("RequestDataConnection", canvas, "Turn on your mobile data to subscribe.");
 			B.Set(spin, "LuckyChest", LuckyChestPanel(canvas, spin, gems));
 		}

@@ -149,12 +149,14 @@ public class ShopTests
 		Assert.DoesNotContain("[LuckySpin]", play.Screen());
 		play.Do("click LuckyChestButton");
 		play.Do("click TelcoLogin");
+		play.WaitFor("[SubmitChestName]");
+		play.Do("type ChestNameInput Striker");
+		play.Do("click SubmitChestName");
+		play.WaitFor("Name successfully updated!");
+		play.Do("click TelcoLogin");
 		play.Wait(1);
-		Assert.Contains("UnsubscribedText", play.Screen());
-
-		play.Restart();
-		play.Do("press Intro");
-		play.WaitFor("[LuckyChestButton]", 20);
+		Assert.Equal("Striker", ObscuredPrefs.GetString("DISPLAYNAME"));
+		play.Do("click CloseUnsubscribed");
 		play.Do("click LuckyChestButton");
 		play.WaitFor("BtmMsg: You have 12 gem(s)");
 		play.Do("drag ChestStrip -300");
