@@ -33,12 +33,14 @@ namespace Host
 			{
 				GameObject tab = Host.Build.Panel(provider + "Tab", panel, false);
 				Host.Build.Label(provider + "TabText", tab.transform, "Subscribe with your " + provider + " number to join the tournament.");
+				Host.Build.Input("MSISDNInput", tab.transform);
+				Host.Build.Button("SubmitLogin", tab.transform, "Subscribe", account, "SubmitLoginForm");
 				account.providerList.ContestProviderList.Add(new AccountManagementTab { ProviderName = provider.ToString().ToLowerInvariant(), ProviderType = provider, ProviderTab = tab });
 			}
 			account.Subscribe = account.providerList.ContestProviderList[0].ProviderTab;
 			account.SubscribePrompt = account.Subscribe;
-			account.MSISDNInputField = Host.Build.Input("MSISDNInput", account.Subscribe.transform);
-			account.SubmitLoginButton = Host.Build.Button("SubmitLogin", account.Subscribe.transform, "Subscribe", account, "SubmitLoginForm");
+			account.MSISDNInputField = account.Subscribe.transform.Find("MSISDNInput").GetComponent<InputField>();
+			account.SubmitLoginButton = account.Subscribe.transform.Find("SubmitLogin").GetComponent<Button>();
 			account.FacebookButton = Host.Build.Button("FacebookLogin", panel, "Link Facebook", account, "FacebookLogin");
 			Host.Build.Button("Logout", panel, "Log out", account, "Logout");
 			Host.Build.Button("CloseAccount", panel, "Close", account, "TogglePanel", false);

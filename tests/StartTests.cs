@@ -96,7 +96,7 @@ public class StartTests
 	[Fact]
 	public void TelcoSubscriptionLinksTheNumberAndEachStatusIsHandled()
 	{
-		using Play play = new Play().Start().ToMenu();
+		using Play play = new Play("Fentetor").Start().ToMenu();
 		string token = ObscuredPrefs.GetString("TOKEN");
 		ObscuredPrefs.SetString("TOKEN", "stale");
 		play.Do("click Account");
