@@ -110,6 +110,7 @@ namespace Host
 			settings.VIBButton = Host.Build.Button("VibrationToggle", panel, "Vibration", settings, "ToggleVibrate").GetComponent<Image>();
 			settings.ControlType = Host.Build.Button("ControlsToggle", panel, "Controls", settings, "ToggleControls").GetComponentInChildren<Text>();
 			settings.UnsubscribeButton = Host.Build.Button("Unsubscribe", panel, "Unsubscribe", settings, "Unsubscribe").gameObject;
+			settings.UnsubscribeButton.SetActive(false);
 			settings.BGM_ON = Host.Build.Sprite("music_on");
 			settings.BGM_OFF = Host.Build.Sprite("music_off");
 			settings.SFX_ON = Host.Build.Sprite("sound_on");

@@ -155,6 +155,14 @@ public class MenuTests
 		Assert.All(SFXManager.instance.channels, c => Assert.True(c.Source.mute));
 		play.Wait(0.5f);
 		Assert.True(Object.FindObjectOfType<MenuBGM>().BGM.volume > 0);
+
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+		play.WaitFor("screen: Game");
+		play.Wait(0.2f);
+		play.Do("click Pause");
+		play.Do("click Settings");
+		Assert.Contains("[ControlsToggle] TILT", play.Screen());
+		Assert.DoesNotContain("[Unsubscribe]", play.Screen());
 	}
 
 	[Fact]
