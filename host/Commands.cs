@@ -78,8 +78,15 @@ namespace Host
 				Press(target, false);
 				return;
 			}
-			target.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
-			target.SendMessage("OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
+			Mouse(target, "OnMouseDown");
+			Mouse(target, "OnMouseUp");
+		}
+
+		/// <summary>A mouse message, which the engine sends only to an enabled collider under the pointer.</summary>
+		static void Mouse(GameObject target, string message)
+		{
+			if (target.GetComponents<Collider>().Any(c => c.enabled) || target.GetComponents<BoxCollider2D>().Any(c => c.enabled))
+				target.SendMessage(message, null, SendMessageOptions.DontRequireReceiver);
 		}
 
 		static void Press(GameObject target, bool down)
@@ -88,7 +95,7 @@ namespace Host
 			bool handled = false;
 			foreach (IPointerDownHandler h in target.GetComponents<IPointerDownHandler>()) if (down) { h.OnPointerDown(data); handled = true; }
 			foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>()) if (!down) { h.OnPointerUp(data); handled = true; }
-			if (!handled) target.SendMessage(down ? "OnMouseDown" : "OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
+			if (!handled) Mouse(target, down ? "OnMouseDown" : "OnMouseUp");
 		}
 
 		/// <summary>A drag of DX, DY pixels from the screen's centre: drag handlers, else a mouse press moved and released.</summary>
@@ -100,9 +107,9 @@ namespace Host
 			if (drags.Length == 0)
 			{
 				Input.mousePosition = start;
-				target.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
+				Mouse(target, "OnMouseDown");
 				Input.mousePosition = start + new Vector2(dx, dy);
-				target.SendMessage("OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
+				Mouse(target, "OnMouseUp");
 				return;
 			}
 			foreach (IBeginDragHandler h in target.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);

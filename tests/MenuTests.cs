@@ -287,6 +287,9 @@ public class MenuTests
 	public void VehicleSelectionSwipesBothWaysAndStartsTheGame()
 	{
 		using Play play = AtMenu();
+		play.Do("drag Garage 400");
+		play.Wait(0.6f);
+		Assert.Contains("[StartGame] Go! (disabled)", play.Screen());
 		play.Do("click Play");
 		play.WaitFor("[StartGame] Go!\n");
 		foreach (string dx in new[] { "400", "-400", "-400" })
