@@ -70,8 +70,14 @@ namespace Host
 				funnel.randomAnimators = new List<AnimatorOverrideController> { new AnimatorOverrideController { name = "DefenderRed" }, new AnimatorOverrideController { name = "DefenderBlue" } };
 				funnel.randomUniforms = new List<Funnel.EnemyTextureSet>();
 			}
-			foreach (Rigidbody enemy in sets[5].obstaclePrefab.GetComponent<ObstacleSet>().ObstacleContainer)
+			// The chaser runs on its own body below the set's, which the set puts back and holds still.
+			ObstacleSet chasers = sets[5].obstaclePrefab.GetComponent<ObstacleSet>();
+			chasers.ObstacleContainer = chasers.ObstacleContainer.Select(enemy =>
 			{
+				Rigidbody body = Host.Build.Add<Rigidbody>("Chaser", enemy.transform.parent);
+				body.isKinematic = true;
+				body.gameObject.AddComponent<Animator>();
+				enemy.transform.SetParent(body.transform, false);
 				enemy.isKinematic = false;
 				enemy.constraints = RigidbodyConstraints.FreezePositionY;
 				EnemyAI chaser = enemy.gameObject.AddComponent<EnemyAI>();
@@ -79,7 +85,8 @@ namespace Host
 				chaser.AttachedRigidbody = enemy;
 				chaser.twinkle = twinkle;
 				chaser.runspeedMultiplier = 1f;
-			}
+				return body;
+			}).ToList();
 
 			PowerUpManager powerUps = Host.Build.Add<PowerUpManager>("PowerUpManager");
 			powerUps.PowerupUISize = 150;
@@ -343,7 +350,7 @@ namespace Host
 			return g;
 		}
 
-		/// <summary>An obstacle set: its bodies in a row across the road (kinematic, animated, solid with the tag the
+		/// <summary>An obstacle set: its bodies, each under a holder in a row across the road (kinematic, animated, solid with the tag the
 		/// player's crash switches on, a sweeper trigger the impaler knocks away), and a row of coins before them.</summary>
 		static ObstacleManager.ObstaclePrefab Set<T>(string name, Obstacle type, string tag, string sweeper, int count, float width, float height) where T : ObstacleSet
 		{
@@ -352,7 +359,9 @@ namespace Host
 			set.obstacleType = type;
 			set.ObstacleContainer = Enumerable.Range(0, count).Select(i =>
 			{
-				GameObject body = Box(type == Obstacle.FUNNEL1 || type == Obstacle.ENEMYAI ? "Enemy" : name + i, prefab.transform, new Vector3((i - (count - 1) / 2f) * (width + 1), height / 2, 0), new Vector3(width, height, 3), tag);
+				Transform holder = Host.Build.Obj(name + "Holder" + i, prefab.transform).transform;
+				holder.localPosition = new Vector3((i - (count - 1) / 2f) * (width + 1), height / 2, 0);
+				GameObject body = Box(type == Obstacle.FUNNEL1 || type == Obstacle.ENEMYAI ? "Enemy" : name + i, holder, Vector3.zero, new Vector3(width, height, 3), tag);
 				body.AddComponent<Animator>();
 				Host.Build.Add<SkinnedMeshRenderer>("Mesh", body.transform);
 				Host.Build.Add<ParticleSystem>("Dust", body.transform);

@@ -202,7 +202,13 @@ public class GameTests
 		Run(play, () => Z > 250);
 		Assert.InRange(Score - Z - 150 * Coins + 600, -5, 1);
 		Run(play, () => Z > 320);
-		Assert.Contains(Object.FindObjectsOfType<TrafficCone>(), s => s.transform.position.z == 1080);
+		play.Wait(0.1f);
+		Assert.Contains(Object.FindObjectsOfType<TrafficCone>(), s => s.transform.position.z == 1080 && s.ObstacleContainer.Select(b => b.position.x).Distinct().Count() == 9);
+
+		using Play chase = Enter(setup: p => { ObscuredPrefs.SetInt("STAGE", 5); ObscuredPrefs.SetBool("RETURNINGPLAYER", true); });
+		Buy(chase, "HeadStart");
+		chase.Do("click TapToStart");
+		Run(chase, () => Object.FindObjectsOfType<EnemyAI>().Any(e => e.transform.position.z < 1070 && e.AttachedAnimator.GetBool("tackle") && e.GetComponentInParent<ObstacleSet>().transform.position.z == 1080), 5, "-");
 	}
 
 	[Fact]
