@@ -157,6 +157,14 @@ public class MenuTests
 		Assert.All(SFXManager.instance.channels, c => Assert.True(c.Source.mute));
 		play.Wait(0.5f);
 		Assert.True(Object.FindObjectOfType<MenuBGM>().BGM.volume > 0);
+
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+		play.WaitFor("screen: Game");
+		play.Wait(0.2f);
+		play.Do("click Pause");
+		play.Do("click Settings");
+		Assert.Contains("[ControlsToggle] TILT", play.Screen());
+		Assert.DoesNotContain("[Unsubscribe]", play.Screen());
 	}
 
 	[Fact]
@@ -281,6 +289,9 @@ public class MenuTests
 	public void VehicleSelectionSwipesBothWaysAndStartsTheGame()
 	{
 		using Play play = AtMenu();
+		play.Do("drag Garage 400");
+		play.Wait(0.6f);
+		Assert.Contains("[StartGame] Go! (disabled)", play.Screen());
 		play.Do("click Play");
 		play.WaitFor("[StartGame] Go!\n");
 		foreach (string dx in new[] { "400", "-400", "-400" })
