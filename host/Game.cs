@@ -13,7 +13,8 @@ namespace Host
 			Stubs.GameServer.GameServer server = null;
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER")))
 			{
-				server = Stubs.GameServer.GameServer.Start();
+				// Its players are kept in the data folder, beside the device's prefs, as the real server keeps them.
+				server = Stubs.GameServer.GameServer.Start(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "server.json"));
 				Environment.SetEnvironmentVariable("GAME_SERVER", server.Url);
 			}
 			SceneManager.Register(0, "Launch", () => LaunchScene.Build(debugLauncher));

@@ -24,7 +24,7 @@ public class Play : IDisposable
 		Environment.SetEnvironmentVariable("GAME_SERVER", null);
 	}
 
-	/// <summary>Starts the process: scene 0, with the server stand-in started on the first start.</summary>
+	/// <summary>Starts the process: scene 0, with a server stand-in started unless GAME_SERVER names one.</summary>
 	public Play Start(bool debugLauncher = false)
 	{
 		Engine.Reset();
@@ -37,11 +37,17 @@ public class Play : IDisposable
 		return this;
 	}
 
-	/// <summary>Quits the process as the host does and starts it again on the same device and server.</summary>
+	/// <summary>
+	/// Quits the process as the host does and starts it again on the same device: the host starts a
+	/// new server stand-in, which reads the state the last one left in the data folder.
+	/// </summary>
 	public Play Restart()
 	{
 		Engine.SendToAll("OnApplicationQuit", null);
 		PlayerPrefs.Save();
+		Server?.Dispose();
+		Server = null;
+		Environment.SetEnvironmentVariable("GAME_SERVER", null);
 		return Start();
 	}
 

@@ -28,8 +28,26 @@ public class StartTests
 	{
 		using Play play = new Play().Start().ToMenu();
 		string token = ObscuredPrefs.GetString("TOKEN");
-		play.Restart().ToMenu();
+		int user = ObscuredPrefs.GetInt("USERID");
+		using (var http = new System.Net.Http.HttpClient())
+		{
+			// Changed on the server only: the next run shows them only if its new server kept them.
+			foreach (var (c, name) in new[] { ("do_get_free_credit", ""), ("do_update_profile", "Keeper Kim") })
+				http.PostAsync(play.Server.Url + "/", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+					{ ["c"] = c, ["token"] = token, ["name"] = name })).Result.EnsureSuccessStatusCode();
+		}
+		Stubs.GameServer.GameServer first = play.Server;
+		play.Restart();
+		Assert.NotSame(first, play.Server);
+		play.Wait(0.1f);
+		play.Do("press Intro");
+		play.WaitFor("screen: Menu", 20);
+		play.Wait(0.2f);
+		Assert.DoesNotContain("[Tap]", play.Screen());
 		Assert.Equal(token, ObscuredPrefs.GetString("TOKEN"));
+		Assert.Equal(user, ObscuredPrefs.GetInt("USERID"));
+		Assert.Equal("Keeper Kim", ObscuredPrefs.GetString("DISPLAYNAME"));
+		Assert.Contains("GemCount: 13", play.Screen());
 	}
 
 	[Fact]

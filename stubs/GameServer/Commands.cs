@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the in-memory state (players, leaderboard, catalogue) and one
+// Stand-in for the game's server: the state (players, leaderboard, catalogue) and one
 // handler per command the game posts. Replies follow the classes in src/Client.cs and
 // src/GenericJson.cs; "status" is "200" on success, otherwise one of the statuses the callers name:
 //   310 token refused (every command that needs a player), 311 free-gem claims used up,
@@ -54,7 +54,8 @@ namespace Stubs.GameServer
         /// <summary>
         /// Catalogue: equipment ids 1001-1028 (seven per type, in EquipmentType order, the first of
         /// each free and owned by everyone), power-ups 1029-1032 (HEADSTART, SAFETYGEAR, MAGNETBOOST,
-        /// ENERGYDRINK). A few subscribed players seed the leaderboard.
+        /// ENERGYDRINK). The players are read from the state file when there is one; else a few
+        /// subscribed players seed the leaderboard.
         /// </summary>
         void Seed()
         {
@@ -66,6 +67,7 @@ namespace Stubs.GameServer
             catalogue.Add(new Item { Id = 1030, Name = "Safety Gear", Category = PowerUpCategory, Cost = 3 });
             catalogue.Add(new Item { Id = 1031, Name = "Magnet Boost", Category = PowerUpCategory, Cost = 2 });
             catalogue.Add(new Item { Id = 1032, Name = "Energy Drink", Category = PowerUpCategory, Cost = 2 });
+            if (Load()) return;
 
             var seeds = new[] { ("Striker Sam", 5200), ("Ayu Goal", 4100), ("Kicker Ken", 3050), ("Lina Dash", 1800), ("Bolt Bakar", 950) };
             int seedId = 1;

@@ -1,6 +1,7 @@
-// Stand-in for the game's server: an in-memory HTTP server on 127.0.0.1 answering the commands the
-// game posts (form field "c"). This file holds the listener, form parsing, the RSA key pair and the
-// secure-request checks; Commands.cs holds the state and one handler per command.
+// Stand-in for the game's server: an HTTP server on 127.0.0.1 answering the commands the game posts
+// (form field "c"). This file holds the listener, form parsing, the RSA key pair and the
+// secure-request checks; Commands.cs holds the state and one handler per command; State.cs keeps
+// the state in a file between starts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,19 +48,25 @@ namespace Stubs.GameServer
                     p.Name = "Runner " + i; p.NameUpdated = true; p.Telco = true;
                     Record(p, (count + 1 - i) * 100);
                 }
+                Save();
             }
         }
 
-        GameServer(HttpListener listener, string url)
+        GameServer(HttpListener listener, string url, string stateFile)
         {
             this.listener = listener;
             Url = url;
+            this.stateFile = stateFile;
             publicPem = rsa.ExportSubjectPublicKeyInfoPem();
             Seed();
         }
 
-        /// <summary>Starts the server on a free loopback port.</summary>
-        public static GameServer Start()
+        /// <summary>
+        /// Starts the server on a free loopback port. With a state file, the players are read from
+        /// it when it exists (else seeded afresh) and it is written after each request that may
+        /// change them; without one, the state lives in memory only.
+        /// </summary>
+        public static GameServer Start(string stateFile = null)
         {
             for (int attempt = 0; ; attempt++)
             {
@@ -71,14 +78,18 @@ namespace Stubs.GameServer
                 l.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 try { l.Start(); }
                 catch (HttpListenerException) when (attempt < 20) { l.Close(); continue; }
-                var server = new GameServer(l, "http://127.0.0.1:" + port);
+                GameServer server;
+                try { server = new GameServer(l, "http://127.0.0.1:" + port, stateFile); }
+                catch (Exception) { l.Close(); throw; }
                 Task.Run(server.Loop);
                 return server;
             }
         }
 
+        /// <summary>Stops the server; a request still being handled then saves nothing.</summary>
         public void Dispose()
         {
+            lock (gate) disposed = true;
             try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
             rsa.Dispose();
         }
@@ -108,7 +119,11 @@ namespace Stubs.GameServer
                 object reply;
                 lock (gate)
                 {
-                    try { reply = Handle(form); }
+                    try
+                    {
+                        reply = Handle(form);
+                        if (!ReadOnlyCommands.Contains(Get(form, "c"))) Save();
+                    }
                     catch (Exception e)
                     {
                         Console.Error.WriteLine("GameServer: " + e);
