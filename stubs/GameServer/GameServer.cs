@@ -78,18 +78,14 @@ namespace Stubs.GameServer
                 l.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 try { l.Start(); }
                 catch (HttpListenerException) when (attempt < 20) { l.Close(); continue; }
-                GameServer server;
-                try { server = new GameServer(l, "http://127.0.0.1:" + port, stateFile); }
-                catch (Exception) { l.Close(); throw; }
+                var server = new GameServer(l, "http://127.0.0.1:" + port, stateFile);
                 Task.Run(server.Loop);
                 return server;
             }
         }
 
-        /// <summary>Stops the server; a request still being handled then saves nothing.</summary>
         public void Dispose()
         {
-            lock (gate) disposed = true;
             try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
             rsa.Dispose();
         }

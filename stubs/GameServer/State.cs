@@ -25,45 +25,25 @@ namespace Stubs.GameServer
         static readonly HashSet<string> ReadOnlyCommands = new HashSet<string> { "get_game_info", "get_leaderboard", "get_shop_item", "do_logging" };
 
         readonly string stateFile;
-        bool disposed;
 
         /// <summary>Reads the file when there is one; false when there is none (or no file is kept).</summary>
         bool Load()
         {
             if (stateFile == null || !File.Exists(stateFile)) return false;
-            State state;
-            try { state = JsonConvert.DeserializeObject<State>(File.ReadAllText(stateFile)); }
-            catch (JsonException e) { throw Unreadable(e.Message); }
-            if (state?.Players == null) throw Unreadable("no players");
-            foreach (var p in state.Players)
-            {
-                foreach (var item in catalogue.Where(i => i.PowerUp)) p.PowerUps.TryAdd(item.Id, 0);
-                players[p.Token] = p;
-            }
+            var state = JsonConvert.DeserializeObject<State>(File.ReadAllText(stateFile));
+            foreach (var p in state.Players) players[p.Token] = p;
             nextUserId = state.NextUserId;
             nextScoreId = state.NextScoreId;
             scoreOrder = state.ScoreOrder;
             return true;
         }
 
-        Exception Unreadable(string why) =>
-            new InvalidDataException("GameServer: cannot read " + stateFile + " (" + why + "); delete it to start afresh.");
-
-        /// <summary>Writes the state (called under the gate): to a temporary file, then over the old one.</summary>
+        /// <summary>Writes the state (called under the gate).</summary>
         void Save()
         {
-            if (stateFile == null || disposed) return;
+            if (stateFile == null) return;
             var state = new State { Players = players.Values.ToList(), NextUserId = nextUserId, NextScoreId = nextScoreId, ScoreOrder = scoreOrder };
-            string temp = stateFile + ".tmp";
-            try
-            {
-                File.WriteAllText(temp, JsonConvert.SerializeObject(state, Formatting.Indented));
-                File.Move(temp, stateFile, true);
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-            {
-                Console.Error.WriteLine("GameServer: cannot write " + stateFile + ": " + e.Message);
-            }
+            File.WriteAllText(stateFile, JsonConvert.SerializeObject(state, Formatting.Indented));
         }
     }
 }
