@@ -37,12 +37,8 @@ public class StartTests
 					{ ["c"] = c, ["token"] = token, ["name"] = name })).Result.EnsureSuccessStatusCode();
 		}
 		Stubs.GameServer.GameServer first = play.Server;
-		play.Restart();
+		play.Restart().ToMenu();
 		Assert.NotSame(first, play.Server);
-		play.Wait(0.1f);
-		play.Do("press Intro");
-		play.WaitFor("screen: Menu", 20);
-		play.Wait(0.2f);
 		Assert.DoesNotContain("[Tap]", play.Screen());
 		Assert.Equal(token, ObscuredPrefs.GetString("TOKEN"));
 		Assert.Equal(user, ObscuredPrefs.GetInt("USERID"));
