@@ -161,7 +161,7 @@ public class AccountManager : PanelManager {
 		API.SendLog(221, "AccountManager.cs");
 		StartCoroutine (UpdateCredits ());
 
-		if (!firebaseId.Equals (ObscuredPrefs.GetString ("FIREBASETOK;EN"))) {
+		if (firebaseId != ObscuredPrefs.GetString ("FIREBASETOK;EN")) {
 			FirebaseHandler.Instance.LinkFirebase ();
 		}
 	}
@@ -229,9 +229,8 @@ public class AccountManager : PanelManager {
 		if (url != null && !string.IsNullOrEmpty (url)) {
 			URL = url;
 		} else {
-			// This is matched by comparing debugName with the string form of the token login form,
-			// not by the form itself.
-			if (debugName == API.DoTokenLogin ().ToString ()) {
+			// The token login is recognised by its form's content.
+			if (System.Linq.Enumerable.SequenceEqual (form.data, API.DoTokenLogin ().data)) {
 				URL = telco.MSISDNLink;
 			} else {
 				URL = telco.APILink;
@@ -259,22 +258,22 @@ public class AccountManager : PanelManager {
 					API.SendLog(485, "AccountManager.cs");
 					string playerVersion = data.data.android_version;
 					string gameVersion = Application.version;
-					// The last segment of each version string is dropped before comparing. For
+					// Only the major and minor segments of each version string are compared. For
 					// example, "1.4.2" becomes ["1","4"]. An update is prompted when the server's
-					// major number, or its minor number, is greater than the app's: server "1.5.0"
-					// against app "1.4.2" prompts.
+					// major number is greater than the app's, or equal with a greater minor number:
+					// server "1.5.0" against app "1.4.2" prompts, server "1.5.0" against "2.0" does not.
 					string[] game = gameVersion.Split('.');
-					Array.Resize (ref game, game.Length - 1);
+					Array.Resize (ref game, 2);
 
 					if (playerVersion != string.Empty) {
 						// Server versions with fewer than two segments, and empty ones, skip the
 						// comparison and continue straight to afterSuccess.
 						if (playerVersion.Split ('.').Length >= 2) {
 							string[] dService = playerVersion.Split ('.');
-							Array.Resize (ref dService, dService.Length - 1);
+							Array.Resize (ref dService, 2);
 							// int.Parse throws on non-numeric segments, and the app's version
-							// string must have at least three segments for game[1] to exist.
-							if (int.Parse (dService [0]) > int.Parse (game [0]) || int.Parse (dService [1]) > int.Parse (game [1])) {
+							// string must have at least two segments for game[1] to exist.
+							if (int.Parse (dService [0]) > int.Parse (game [0]) || (int.Parse (dService [0]) == int.Parse (game [0]) && int.Parse (dService [1]) > int.Parse (game [1]))) {
 								UpdateAppPrompt.SetActive (true);
 							} else {
 								StartCoroutine (afterSuccess);
@@ -307,7 +306,7 @@ public class AccountManager : PanelManager {
 				switch (data.status) {
 				case "200":
 					API.SendLog(537, "AccountManager.cs");
-					SuccessfulLogin(data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.facebook_id, data.data.is_telco_link);
+					SuccessfulLogin(data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.firebase_id, data.data.is_telco_link);
 					break;
 				// Status 310 discards the stored token before offering a reconnect.
 				case "310":
@@ -423,8 +422,9 @@ public class AccountManager : PanelManager {
 					case Variables.Providers.QUALAZO:
 						DataVault.instance.SharedUIElement.OnNewUserSubscribe.Invoke ();
 
-						// A listener is added on each 320 response without the old ones being
-						// removed, so repeated responses stack the handlers.
+						// The old listeners are removed first, so repeated 320 responses do not
+						// stack the handlers.
+						DataVault.instance.SharedUIElement.OnConfirmSubscription.RemoveAllListeners();
 						DataVault.instance.SharedUIElement.OnConfirmSubscription.AddListener(() => {
 							DataVault.instance.SharedUIElement.ShowMessage ("Subscription successful.");
 							FindObjectOfType<LeaderboardManager> ().LoadLeaderboard (true);
@@ -489,6 +489,7 @@ public class AccountManager : PanelManager {
 		if (FB.IsLoggedIn) {
 			if (results.Error != null) {
 				ShowError (results.Error);
+				FacebookButton.interactable = true;
 			} else {
 				CheckPermissions ();
 			}
@@ -738,6 +739,7 @@ public class AccountManager : PanelManager {
 						}
 					});
 
+					UpdateNameSuccessEvent.RemoveAllListeners ();
 					UpdateNameSuccessEvent.AddListener (() => {
 						if (SceneManager.GetActiveScene ().name.Equals ("Menu")) {
 							DataVault.instance.SharedUIElement.ShowMessage ("Success!");
@@ -820,6 +822,7 @@ public class AccountManager : PanelManager {
 					}
 				});
 
+				UpdateNameSuccessEvent.RemoveAllListeners ();
 				UpdateNameSuccessEvent.AddListener (() => {
 					FindObjectOfType<LeaderboardManager>().LoadLeaderboard(true);
 				});

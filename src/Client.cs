@@ -87,7 +87,7 @@ public class LoginJSON
 }
 
 /// <summary>
-/// Mirrors RegistrationData field for field, plus is_telco_link.
+/// Mirrors RegistrationData field for field, plus is_telco_link and firebase_id.
 /// </summary>
 public class LoginData
 {
@@ -118,6 +118,7 @@ public class LoginData
     /// Kept as a string, not a bool, so it takes whatever text the server sends.
     /// </summary>
     public string is_telco_link { get; set; }
+    public string firebase_id { get; set; }
 }
 
 /// <summary>

@@ -399,7 +399,7 @@ public class DataVault : MonoBehaviour
                      .SetCustomDimension(3, ObscuredPrefs.GetInt("ROUNDID", -999).ToString())
                      .SetCustomDimension(4, ObscuredPrefs.GetInt("USERID", -1).ToString())
                      .SetCustomMetric(1, timestamp.ToString())
-                     .SetCustomMetric(2, DateTime.UtcNow.Year.ToString() + DateTime.UtcNow.Month.ToString() + DateTime.UtcNow.Day.ToString())
+                     .SetCustomMetric(2, DateTime.UtcNow.ToString("yyyyMMdd"))
                      .SetCustomMetric(3, ObscuredPrefs.GetString("LV1", "0"))
                      .SetCustomMetric(4, ObscuredPrefs.GetString("LV2", "0"))
                      .SetCustomMetric(5, ObscuredPrefs.GetString("LV3", "0"))

@@ -149,6 +149,8 @@ public class Encryption : IEncryption
             key = key.Substring(0, 32);
         }
 
-        return Encoding.UTF8.GetBytes(key);
+        byte[] keyBytes = Encoding.UTF8.GetBytes(key);
+        Array.Resize(ref keyBytes, 32);
+        return keyBytes;
     }
 }

@@ -47,12 +47,11 @@ public class RSAEncryptor {
 
 			string publicKey = File.ReadAllText (Singleton<Utils>.Instance.KeyPath);
 
-			// Keeps only the base64 body between the PEM markers. BuzzString also keeps line
-			// breaks, because the result of Replace is discarded.
+			// Keeps only the base64 body between the PEM markers, without line breaks.
 			if (publicKey.Contains ("-----")) {
 				publicKey = publicKey.Split (new[] { "-----" }, StringSplitOptions.RemoveEmptyEntries) [1];
 			} 
-			publicKey.Replace ("\n", String.Empty);
+			publicKey = publicKey.Replace ("\n", String.Empty);
 			
 			Singleton<Utils>.Instance.BuzzString = publicKey;
 			StreamReader textReader = File.OpenText(Singleton<Utils>.Instance.KeyPath); 
@@ -113,7 +112,7 @@ public class RSAEncryptor {
 				key = key.Split (new[] { "-----" }, StringSplitOptions.RemoveEmptyEntries) [1];
 			} 
 
-	  		key.Replace ("\n", String.Empty);
+	  		key = key.Replace ("\n", String.Empty);
 
 			return new X509Certificate2 (Convert.FromBase64String (key)); 
 		}
@@ -136,7 +135,7 @@ public class RSAEncryptor {
 				// PKCS#1 v1.5 padding in both branches. A block limits the message to the key size
 				// in bytes minus 11.
 				RSACryptoServiceProvider rsaCryptoServiceProvider = (RSACryptoServiceProvider) cert.PublicKey.Key;
-				encryptedBytes = rsaCryptoServiceProvider.Encrypt(System.Text.Encoding.ASCII.GetBytes(message),false);
+				encryptedBytes = rsaCryptoServiceProvider.Encrypt(System.Text.Encoding.UTF8.GetBytes(message),false);
 			}else{
 
 				Pkcs1Encoding eng = new Pkcs1Encoding (new RsaEngine ());

@@ -51,6 +51,7 @@ public class PublicCallsTests : IDisposable
 		Assert.Equal("", plain);
 		Assert.Equal("", encryption.Decrypt("not base64!", "secret"));
 		Assert.Throws<ArgumentNullException>(() => encryption.Encrypt("x", ""));
+		Assert.Equal("gems=50", encryption.Decrypt(encryption.Encrypt("gems=50", "pässwörd"), "pässwörd"));
 	}
 
 	[Fact]

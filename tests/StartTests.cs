@@ -37,7 +37,12 @@ public class StartTests
 					{ ["c"] = c, ["token"] = token, ["name"] = name })).Result.EnsureSuccessStatusCode();
 		}
 		Stubs.GameServer.GameServer first = play.Server;
-		play.Restart().ToMenu();
+		var printed = new System.IO.StringWriter();
+		System.IO.TextWriter console = System.Console.Out;
+		System.Console.SetOut(printed);
+		try { play.Restart().ToMenu(); }
+		finally { System.Console.SetOut(console); }
+		Assert.DoesNotContain("Link Firebase", printed.ToString());
 		Assert.NotSame(first, play.Server);
 		Assert.DoesNotContain("[Tap]", play.Screen());
 		Assert.Equal(token, ObscuredPrefs.GetString("TOKEN"));
@@ -89,6 +94,21 @@ public class StartTests
 		play.WaitFor("A new version", 20);
 		play.Do("click UpdateApp");
 		Assert.Contains("screen: Login", play.Screen());
+	}
+
+	[Fact]
+	public void OlderServerMajorVersionGoesOnToTheMenu()
+	{
+		string version = UnityEngine.Application.version;
+		UnityEngine.Application.version = "2.0";
+		try
+		{
+			using Play play = new Play().Start();
+			play.Server.GameVersion = "1.5.0";
+			play.ToMenu();
+			Assert.DoesNotContain("A new version", play.Screen());
+		}
+		finally { UnityEngine.Application.version = version; }
 	}
 
 	[Fact]

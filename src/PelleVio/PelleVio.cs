@@ -98,8 +98,8 @@ namespace PelleVio
                 yield return new WaitForSeconds(0.1f);
             }
 
-            // A ping still pending after the window reports false.
-            if( pingMasterServer.isDone ){
+            // A ping still pending after the window, or done without a reply, reports false.
+            if( pingMasterServer.isDone && pingMasterServer.time >= 0 ){
                 callback(true);
             }else{
                 callback(false);

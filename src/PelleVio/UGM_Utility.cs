@@ -9,6 +9,10 @@ namespace PelleVio
 {
     public class UGM_Utility
     {
+        // Written by the UI-thread callback of getCurrentTelcoName, read by CheckCurrentTelco.
+        private string acquired_carrier_name = string.Empty;
+        private bool carrier_name_acquired = false;
+
         /// <summary>
         /// Builds an Android ACTION_SEND intent for plain text and opens it through a chooser, so
         /// the player picks the target app.
@@ -71,9 +75,6 @@ namespace PelleVio
 
         private Tuple<string, bool> getCurrentTelcoName()
         {
-            string acquired_carrier_name = string.Empty;
-            bool carrier_name_acquired = false;
-
             AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaClass melrevexUtils = new AndroidJavaClass("com.melrevex.telcomanager.MainActivity");
 
@@ -106,11 +107,13 @@ namespace PelleVio
             carrier_name = currentTelcoTuple.Item1;
             carrier_name_acquired = currentTelcoTuple.Item2;
 
-            // The flag comes from the returned tuple, so no later write can change it; when it is
-            // false, this loop keeps waiting in 0.2 second steps.
+            // When the UI-thread callback has not run yet, this loop waits in 0.2 second steps
+            // until it has set the fields.
             while(!carrier_name_acquired)
             {
                 yield return WaitForRealSecondsRoutine(.2F);
+                carrier_name = acquired_carrier_name;
+                carrier_name_acquired = this.carrier_name_acquired;
             }
 
             if (isContestTelco != null)

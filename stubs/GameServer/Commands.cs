@@ -147,6 +147,7 @@ namespace Stubs.GameServer
                 ["daily_gem"] = dailyGem, ["token"] = p.Token,
             };
             if (!registration) data["is_telco_link"] = p.Telco ? "Y" : "N";
+            if (!registration) data["firebase_id"] = p.FirebaseId;
             string description = status == "201" ? "You have already subscribed to this service." : "Success";
             return new { status, result = "success", description, data };
         }

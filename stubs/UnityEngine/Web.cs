@@ -109,12 +109,14 @@ namespace UnityEngine
 	public sealed class Ping
 	{
 		volatile bool done;
+		volatile int result = -1;
+		// Completes whether or not the address answers; time stays -1 without an answer.
 		public Ping(string address)
 		{
-			WebRouting.Send(address, null, null).ContinueWith(t => done = t.Result.status != 0);
+			WebRouting.Send(address, null, null).ContinueWith(t => { if (t.Result.status != 0) result = 1; done = true; });
 		}
 		public bool isDone { get { return done; } }
-		public int time { get { return done ? 1 : -1; } }
+		public int time { get { return done ? result : -1; } }
 	}
 }
 
