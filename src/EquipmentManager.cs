@@ -473,6 +473,7 @@ public class EquipmentManager : MonoBehaviour {
 
                                    DataVault.instance.SharedUIElement.ToggleLoading(false);
                                  } else {
+                                   DataVault.instance.SharedUIElement.ToggleLoading(false);
                                    DataVault.instance.SharedUIElement.ShowMessage("Unable to connect. Try again?");
                                  }
                                }, securedWebRequest));

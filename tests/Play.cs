@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Facebook.Unity;
 using Firebase.Messaging;
 using Host;
@@ -75,6 +78,22 @@ public class Play : IDisposable
 		WaitFor("screen: Menu", 20);
 		Wait(0.2f);
 		return this;
+	}
+
+	/// <summary>Runs the action with every request sent to a loopback port that answers each with an empty reply, or (silent) never answers.</summary>
+	public void Unanswered(Action action, bool silent = false)
+	{
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		using var listener = new HttpListener();
+		listener.Prefixes.Add(url + "/");
+		listener.Start();
+		_ = Task.Run(async () => { while (!silent) (await listener.GetContextAsync()).Response.Close(); });
+		Environment.SetEnvironmentVariable("GAME_SERVER", url);
+		try { action(); }
+		finally { Environment.SetEnvironmentVariable("GAME_SERVER", Server.Url); }
 	}
 
 	public void Dispose()

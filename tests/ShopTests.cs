@@ -129,6 +129,22 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void EmptyPurchaseReplyLiftsTheLoadingOverlay()
+	{
+		using Play play = Menu();
+		play.Do("click EquipmentButton");
+		play.WaitFor("[Item1010] 10");
+		play.Do("click Item1010");
+		play.Unanswered(() =>
+		{
+			play.Do("click Item1010");
+			play.WaitFor("Unable to connect. Try again?");
+		});
+		Assert.DoesNotContain("Loading...", play.Screen());
+		Assert.Equal(12, Gems);
+	}
+
+	[Fact]
 	public void PowerupShopBuysOneAndRaisesTheOwnedCount()
 	{
 		using Play play = Menu();
