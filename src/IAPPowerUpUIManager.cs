@@ -41,6 +41,8 @@ public class IAPPowerUpUIManager : MonoBehaviour
 
     public UnityEvent GoEvent;
 
+    private bool requestRunning = false;
+
     public bool GetHeadStart()
     {
         return ObscuredPrefs.GetBool("USEHEADSTART", false);
@@ -62,16 +64,16 @@ public class IAPPowerUpUIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Toggles are restored before the counts are loaded, so the counter text set here uses counts
-    /// that are still zero.
+    /// The counts are loaded before the toggles are restored, so the counter text set there uses
+    /// the stored counts.
     /// </summary>
     private void Start()
     {
-        ActivatePowerups();
         HeadStartCount = ObscuredPrefs.GetInt(Variables.PurchasablePowerupType.HEADSTART.ToString(), 0);
         SafetyGearCount = ObscuredPrefs.GetInt(Variables.PurchasablePowerupType.SAFETYGEAR.ToString(), 0);
         MagnetBoostCount = ObscuredPrefs.GetInt(Variables.PurchasablePowerupType.MAGNETBOOST.ToString(), 0);
         EnergyDrinkBoostCount = ObscuredPrefs.GetInt(Variables.PurchasablePowerupType.ENERGYDRINK.ToString(), 0);
+        ActivatePowerups();
 
         // A player without the returning flag goes straight into Go with no boost selected.
         if (ObscuredPrefs.HasKey("RETURNINGPLAYER"))
@@ -125,7 +127,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
                     API.DoUseItem(1029),
                     (jsonstring) =>
                     {
-                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring);                        
+                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring) ?? new GenericJSON();                        
                         switch (result.status)
                         {
                             case "200":
@@ -138,8 +140,9 @@ public class IAPPowerUpUIManager : MonoBehaviour
                                 useHeadstart = false;
                                 UpdateButton(HeadstartButton, ref useHeadstart, ref HeadStartCount);
                                 // The callbacks run after later frames, by which time the message
-                                // check below has already run.
+                                // check below has already run, so each failure shows the message.
                                 inadequate += "[HEADSTART]";                                
+                                DataVault.instance.SharedUIElement.ShowMessage("Insufficient stock : " + inadequate);
                                 ObscuredPrefs.SetBool("USEHEADSTART", false);
                                 break;
                         }
@@ -160,7 +163,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
                     API.DoUseItem(1030),
                     (jsonstring) =>
                     {
-                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring);
+                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring) ?? new GenericJSON();
                         switch (result.status)
                         {
                             case "200":
@@ -171,6 +174,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
                                 useSafetyGear = false;
                                 UpdateButton(SafetyGearButton, ref useSafetyGear, ref SafetyGearCount);
                                 inadequate += "[SAFETY GEAR]";
+                                DataVault.instance.SharedUIElement.ShowMessage("Insufficient stock : " + inadequate);
                                 ObscuredPrefs.SetBool("USESAFETYGEAR", false);
                                 break;
                         }
@@ -191,7 +195,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
                     API.DoUseItem(1031),
                     (jsonstring) =>
                     {
-                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring);
+                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring) ?? new GenericJSON();
                         switch (result.status)
                         {
                             case "200":
@@ -202,6 +206,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
                                 useMagnetBoost = false;
                                 UpdateButton(MagnetBoostButton, ref useMagnetBoost, ref MagnetBoostCount);
                                 inadequate += "[MAGNET BOOST]";
+                                DataVault.instance.SharedUIElement.ShowMessage("Insufficient stock : " + inadequate);
                                 ObscuredPrefs.SetBool("USEMAGNETBOOST", false);
                                 break;
                         }
@@ -222,7 +227,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
                     API.DoUseItem(1032),
                     (jsonstring) =>
                     {
-                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring);
+                        var result = JsonReader.Deserialize<GenericJSON>(jsonstring) ?? new GenericJSON();
                         switch (result.status)
                         {
                             case "200":
@@ -233,6 +238,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
                                 useEnergyDrinkBoost = false;
                                 UpdateButton(EnergyDrinkButton, ref useEnergyDrinkBoost, ref EnergyDrinkBoostCount);
                                 inadequate += "[ENERGY DRINK BOOST]";
+                                DataVault.instance.SharedUIElement.ShowMessage("Insufficient stock : " + inadequate);
                                 ObscuredPrefs.SetBool("USEENERGYBOOST", false);
                                 break;
                         }
@@ -475,8 +481,13 @@ public class IAPPowerUpUIManager : MonoBehaviour
     {
         string finalresponse = string.Empty;
 
-        // The shared response slot is polled, so requests started together may read the same
-        // response.
+        // The shared response slot holds one response, so requests started together wait their
+        // turn.
+        while (requestRunning)
+        {
+            yield return null;
+        }
+        requestRunning = true;
         DataVault.instance.StartPostCall(API.instance.SERVER_URL, form);
 
         // Waits up to 10 seconds in real time; on timeout the callback gets an empty string.
@@ -495,6 +506,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
             finalresponse = DataVault.instance.LocalResponse();
         }
 
+        requestRunning = false;
         CallBackString.Invoke(finalresponse);
         yield return null;
     }

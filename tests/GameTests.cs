@@ -115,6 +115,40 @@ public class GameTests
 	}
 
 	[Fact]
+	public void TwoSavedBoostsAreEachSpentOnTheirOwnReply()
+	{
+		using Play play = Enter(setup: p =>
+		{
+			p.Do("click PowerupsButton");
+			p.Do("click OpenHeadStart");
+			p.Do("click BuyPowerup");
+			p.WaitFor("PowerupOwned: 1");
+			ObscuredPrefs.SetBool("RETURNINGPLAYER", true);
+			ObscuredPrefs.SetInt("SAFETYGEAR", 2);
+			ObscuredPrefs.SetBool("USEHEADSTART", true);
+			ObscuredPrefs.SetBool("USESAFETYGEAR", true);
+		});
+		play.Do("click Go");
+		Engine.Run(5, () => !ObscuredPrefs.GetBool("USESAFETYGEAR"));
+		Assert.False(ObscuredPrefs.GetBool("USESAFETYGEAR"));
+		Assert.True(ObscuredPrefs.GetBool("USEHEADSTART"));
+		Assert.Equal(0, ObscuredPrefs.GetInt("HEADSTART"));
+	}
+
+	[Fact]
+	public void UnansweredBoostUseTurnsTheBoostOff()
+	{
+		using Play play = Enter(setup: p => { ObscuredPrefs.SetBool("RETURNINGPLAYER", true); ObscuredPrefs.SetInt("HEADSTART", 1); ObscuredPrefs.SetBool("USEHEADSTART", true); });
+		play.Unanswered(() =>
+		{
+			play.Do("click Go");
+			Engine.Run(12, () => !ObscuredPrefs.GetBool("USEHEADSTART"));
+		}, silent: true);
+		Assert.False(ObscuredPrefs.GetBool("USEHEADSTART"));
+		Assert.Equal(1, ObscuredPrefs.GetInt("HEADSTART"));
+	}
+
+	[Fact]
 	public void TapControlsSteerWithTheArrowsAndAPressWhileMovingJumps()
 	{
 		using Play play = Enter(setup: p => ObscuredPrefs.SetBool("TILT", false));
