@@ -206,7 +206,7 @@ public class SharedUI : MonoBehaviour
             {
                 StartCoroutine(DoAPICall("GetFBReward", API.ClaimFBCredits(), (jsonstring) =>
                 {
-                    var response = JsonReader.Deserialize<LinkRewardJSON>(jsonstring);
+                    var response = JsonReader.Deserialize<LinkRewardJSON>(jsonstring) ?? new LinkRewardJSON();
                     switch (response.status)
                     {
                         case "200":

@@ -275,7 +275,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void FailedFacebookLogInBringsTheRewardPromptBack()
+	public void FailedFacebookLogInOrUnansweredRewardBringsTheRewardPromptBack()
 	{
 		using Play play = AtMenu();
 		FB.NextLoginFails = true;
@@ -283,6 +283,13 @@ public class MenuTests
 		play.WaitFor("Login failed. You need to be logged in to Facebook to proceed.");
 		Assert.Contains("[LinkFacebookReward]", play.Screen());
 		Assert.False(FB.IsLoggedIn);
+
+		play.Unanswered(() =>
+		{
+			play.Do("click LinkFacebookReward");
+			play.WaitFor("Linking failed. Please try again later.", 16);
+		}, silent: true);
+		Assert.Contains("[LinkFacebookReward]", play.Screen());
 	}
 
 	[Fact]
