@@ -19,6 +19,7 @@ public class LuckyChest : MonoBehaviour
 
 	private int creditGem;
 	private bool showBtnShop = false;
+	private bool chestOpened = false;
 
 	public GameObject errorDialog;
 
@@ -34,11 +35,11 @@ public class LuckyChest : MonoBehaviour
 	void Update ()
 	{
 		// This runs every frame, so the label and both buttons are reset each frame. An open
-		// button hidden by BtnOpenChest comes back on the next frame.
+		// button hidden by BtnOpenChest stays hidden until BtnReset.
 		transform.Find ("BtmMsg").GetComponent<Text> ().text = "You have " + CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt ("premium_leagueofstrikers") + " gem(s)";
 
 		creditGem = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt ("premium_leagueofstrikers");
-		transform.Find ("BtnOpenChest").gameObject.SetActive (true);
+		transform.Find ("BtnOpenChest").gameObject.SetActive (!chestOpened);
 		transform.Find ("BtnShop").gameObject.SetActive (false);
 	}
 
@@ -58,6 +59,7 @@ public class LuckyChest : MonoBehaviour
 		// The first child holds the opened look. BtnReset hides it again.
 		ImageChest.transform.GetChild (0).gameObject.SetActive (true);
 		transform.Find ("BtnOpenChest").gameObject.SetActive (false);
+		chestOpened = true;
 
 		//Result page for chest won
 		GameObject resultImage = transform.Find ("Result").gameObject.transform.Find ("Image").gameObject;
@@ -157,6 +159,7 @@ public class LuckyChest : MonoBehaviour
 			callBack (www.texture);
 
 		}
+		www.Dispose ();
 	}
 
 	//reset visuals
@@ -175,6 +178,7 @@ public class LuckyChest : MonoBehaviour
 
 		//back back button
 		transform.Find ("BtnOpenChest").gameObject.SetActive (true);
+		chestOpened = false;
 		transform.Find ("BtnResetChest").gameObject.SetActive (false);
 
 		//result gameobj

@@ -127,9 +127,6 @@ public class LuckyChestScroll : MonoBehaviour, IDragHandler, IEndDragHandler {
 	public void OnEndDrag(PointerEventData eventData){
 
 		if (!isMoving) {
-			// The open button is turned off here and only turned back on when a move finishes.
-			ButtonOpen.GetComponent<Button>().enabled = false;
-			
 			Vector3 dragVectorDirection = (eventData.position - eventData.pressPosition).normalized;
 
 			swipe = GetDragDirection (dragVectorDirection);
@@ -137,6 +134,9 @@ public class LuckyChestScroll : MonoBehaviour, IDragHandler, IEndDragHandler {
 			// A left swipe on chest 3 or a right swipe on chest 1 leaves nextChest and chestMoveTo
 			// from the last swipe. isMoving is still set.
 			if (swipe == DraggedDirection.Left || swipe == DraggedDirection.Right) {
+				// The open button is turned off here and only turned back on when a move finishes.
+				ButtonOpen.GetComponent<Button>().enabled = false;
+
 				//move left
 				if (swipe == DraggedDirection.Left) {
 					if (chestPick == 1) {

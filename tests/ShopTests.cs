@@ -177,10 +177,13 @@ public class ShopTests
 		play.Do("click CloseUnsubscribed");
 		play.Do("click LuckyChestButton");
 		play.WaitFor("BtmMsg: You have 12 gem(s)");
+		play.Do("drag ChestStrip 0 300");
+		Assert.Contains("[BtnOpenChest] Open", play.Screen());
 		play.Do("drag ChestStrip -300");
 		play.Wait(0.5f);
 		play.Do("click BtnOpenChest");
 		play.WaitFor("Message: You won 3 gems!");
+		Assert.DoesNotContain("[BtnOpenChest]", play.Screen());
 		Assert.Equal(14, Gems);
 		Assert.Contains("BtmMsg: You have 14 gem(s)", play.Screen());
 		Assert.False(GameObject.Find("Chest3").GetComponent<Image>().enabled);
