@@ -153,11 +153,11 @@ public class LuckySpinManager : PanelManager {
             openLuckySpin( open );
         } else {
             // Non-LORROLIA players see the chest only when SavePlayerData stored "Y" for
-            // isTelcoLink; otherwise the unsubscribe panel opens, whatever the value of open.
+            // isTelcoLink; otherwise the unsubscribe panel opens or closes with open.
             if( ObscuredPrefs.GetString( "isTelcoLink" ).Equals( "Y", StringComparison.OrdinalIgnoreCase ) ) {
                 LuckyChest.SetActive( open );
             } else
-                FentetorUnsubscribePanel.SetActive( true );
+                FentetorUnsubscribePanel.SetActive( open );
         }
     }
 
@@ -334,8 +334,9 @@ public class LuckySpinManager : PanelManager {
 					    }
 					    else{
 						    DataVault.instance.SharedUIElement.OnNewUserSubscribe.Invoke();
-						    // This listener is added without clearing the old ones, so each 320
-						    // reply adds another handler.
+						    // Old listeners are cleared first, so repeated 320 replies do not stack
+						    // handlers.
+						    DataVault.instance.SharedUIElement.OnConfirmSubscription.RemoveAllListeners();
 						    DataVault.instance.SharedUIElement.OnConfirmSubscription.AddListener( () => {
 							    DataVault.instance.SharedUIElement.ShowMessage( "Subscription successful." );
 							    FindObjectOfType<LeaderboardManager>().LoadLeaderboard( true );
