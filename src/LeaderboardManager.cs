@@ -166,9 +166,9 @@ public class LeaderboardManager : PanelManager {
         Leaderboard.GetComponent<RectTransform> ().sizeDelta = new Vector2 (Leaderboard.GetComponent<RectTransform> ().sizeDelta.x, Height);
         Loading (false);
 
-        // Jumps to the top only while two pages or fewer are shown, so appended pages keep the
-        // scroll position.
-        if (Leaderboard.transform.childCount <= 20f) {
+        // Jumps to the top on an initial read or while two pages or fewer are shown, so appended
+        // pages keep the scroll position.
+        if (InitialRead || Leaderboard.transform.childCount <= 20f) {
             scrollRect.verticalNormalizedPosition = 1;
         }
     }

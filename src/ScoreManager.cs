@@ -154,8 +154,9 @@ public class ScoreManager : MonoBehaviour
                    case "empty":
                        break;
                    case "200":
-                       // A listener is added on every successful upload, so repeated successes
-                       // call UploadScoreSuccess once per accumulated listener.
+                       // Earlier listeners are cleared first, so each success calls
+                       // UploadScoreSuccess once.
+                       UploadSuccessEvent.RemoveAllListeners();
                        UploadSuccessEvent.AddListener(() =>
                        {
                            FindObjectOfType<AccountManager>().UploadScoreSuccess();
