@@ -37,6 +37,10 @@ public class EquipmentListing : MonoBehaviour
         {
             BorderAnimator.SetBool("selected", true);
         }
+        else
+        {
+            BorderAnimator.SetBool("selected", false);
+        }
 
         // Listeners are cleared first so a reused listing does not also fire the callbacks of
         // earlier items.

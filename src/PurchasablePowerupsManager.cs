@@ -256,8 +256,8 @@ public class PurchasablePowerupsManager : MonoBehaviour
                         SetupPowerupCounts();
 
                         // The remainder label already holds the new count here, so the message
-                        // shows the new total followed by " + 1".
-                        DataVault.instance.SharedUIElement.ShowMessage("Purchase successful : " + poweruptype.ToString() + " ( " + PurchasablePowerupsReference[poweruptype].remainder.text + " + 1 )");
+                        // shows the new total.
+                        DataVault.instance.SharedUIElement.ShowMessage("Purchase successful : " + poweruptype.ToString() + " ( " + PurchasablePowerupsReference[poweruptype].remainder.text + " )");
                         break;
                     default:
                         // any positive exception handles
