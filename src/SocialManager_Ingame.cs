@@ -75,6 +75,7 @@ public class SocialManager_Ingame : SocialManager
         tex.ReadPixels(new Rect(0, 0, width, height), 0, 0);
         tex.Apply();
         byte[] screenshot = tex.EncodeToPNG();
+        Destroy(tex);
 
         ScreenshotBackground.SetActive(false);
 
@@ -91,7 +92,7 @@ public class SocialManager_Ingame : SocialManager
 
     private void PostScreenshotToFacebook(WWWForm wwwForm)
     {
-        string text = playerCaption.text.Replace(" ", "%20");
+        string text = Uri.EscapeDataString(playerCaption.text);
         text = text.Replace("\n", "%0a");
         string _query = "me/photos?caption=" + text;
         FB.API(_query, HttpMethod.POST, ActionAfterSuccessfulPost, wwwForm);
