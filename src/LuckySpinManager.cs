@@ -275,10 +275,10 @@ public class LuckySpinManager : PanelManager {
                 } else {
                     doLinkTelco( "Link Telco", API.instance.LinkTelcoForm(), ( jsonString ) => {
 
-                        // The reply is deserialized without checking for an empty or malformed
-                        // string.
+                        // An empty reply reads as a new LoginJSON, whose "RETRY" status offers a
+                        // retry; a malformed string is not checked.
                         Loading( false );
-                        LoginJSON returnValues = JsonReader.Deserialize<LoginJSON>( jsonString );
+                        LoginJSON returnValues = JsonReader.Deserialize<LoginJSON>( jsonString ) ?? new LoginJSON();
 
                         switch( returnValues.status ) {
                         // Status 200 is a new link and 201 is an account already subscribed. Both

@@ -193,6 +193,20 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void EmptyTelcoLinkReplyOffersARetry()
+	{
+		using Play play = Menu("Fentetor");
+		play.Do("click LuckyChestButton");
+		play.Unanswered(() =>
+		{
+			play.Do("click TelcoLogin");
+			play.WaitFor("Something went wrong.");
+		});
+		play.Do("click Retry");
+		play.WaitFor("[SubmitChestName]");
+	}
+
+	[Fact]
 	public void LuckyChestHandlesEachStatus()
 	{
 		using Play play = Menu("Fentetor");
