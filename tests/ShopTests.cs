@@ -129,6 +129,22 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void EmptyPurchaseReplyLiftsTheLoadingOverlay()
+	{
+		using Play play = Menu();
+		play.Do("click EquipmentButton");
+		play.WaitFor("[Item1010] 10");
+		play.Do("click Item1010");
+		play.Unanswered(() =>
+		{
+			play.Do("click Item1010");
+			play.WaitFor("Unable to connect. Try again?");
+		});
+		Assert.DoesNotContain("Loading...", play.Screen());
+		Assert.Equal(12, Gems);
+	}
+
+	[Fact]
 	public void PowerupShopBuysOneAndRaisesTheOwnedCount()
 	{
 		using Play play = Menu();
@@ -161,16 +177,33 @@ public class ShopTests
 		play.Do("click CloseUnsubscribed");
 		play.Do("click LuckyChestButton");
 		play.WaitFor("BtmMsg: You have 12 gem(s)");
+		play.Do("drag ChestStrip 0 300");
+		Assert.Contains("[BtnOpenChest] Open", play.Screen());
 		play.Do("drag ChestStrip -300");
 		play.Wait(0.5f);
 		play.Do("click BtnOpenChest");
 		play.WaitFor("Message: You won 3 gems!");
+		Assert.DoesNotContain("[BtnOpenChest]", play.Screen());
 		Assert.Equal(14, Gems);
 		Assert.Contains("BtmMsg: You have 14 gem(s)", play.Screen());
 		Assert.False(GameObject.Find("Chest3").GetComponent<Image>().enabled);
 		play.Do("click BtnResetChest");
 		Assert.True(GameObject.Find("Chest3").GetComponent<Image>().enabled);
 		Assert.DoesNotContain("Message:", play.Screen());
+	}
+
+	[Fact]
+	public void EmptyTelcoLinkReplyOffersARetry()
+	{
+		using Play play = Menu("Fentetor");
+		play.Do("click LuckyChestButton");
+		play.Unanswered(() =>
+		{
+			play.Do("click TelcoLogin");
+			play.WaitFor("Something went wrong.");
+		});
+		play.Do("click Retry");
+		play.WaitFor("[SubmitChestName]");
 	}
 
 	[Fact]
