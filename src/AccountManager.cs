@@ -381,7 +381,7 @@ public class AccountManager : PanelManager {
 						TogglePanel (true);
 					} else {
 						API.SendLog(695, "AccountManager.cs");
-						SuccessfulLogin (data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.facebook_id, data.data.is_telco_link);
+						SuccessfulLogin (data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.firebase_id, data.data.is_telco_link);
 						API.SendLog(713, "AccountManager.cs");
 						UpdateNameSuccessEvent.Invoke ();
 					}
@@ -399,7 +399,7 @@ public class AccountManager : PanelManager {
 						TogglePanel (true);
 					} else {
 						API.SendLog(730, "AccountManager.cs");
-						SuccessfulLogin (data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.facebook_id, data.data.is_telco_link);
+						SuccessfulLogin (data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.firebase_id, data.data.is_telco_link);
 						API.SendLog(748, "AccountManager.cs");
 						UpdateNameSuccessEvent.Invoke ();
 
@@ -526,7 +526,7 @@ public class AccountManager : PanelManager {
 				LoginJSON data = JsonReader.Deserialize<LoginJSON>(jsonString);
 				switch (data.status) {
 				case "200":
-					SuccessfulLogin (data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.facebook_id, data.data.is_telco_link);
+					SuccessfulLogin (data.data.user_id, data.data.name, data.data.name_updated, data.data.token, data.data.score, data.data.credit_claimed, data.data.credit, data.data.q, data.data.v, data.data.link, data.data.mobile_web, data.data.account_status, data.data.facebook_id, data.data.daily_gem, data.data.mphone, data.data.firebase_id, data.data.is_telco_link);
 					Firebase.Analytics.FirebaseAnalytics.LogEvent ("Social", "Facebook", "Link");
 					break;
 				default:

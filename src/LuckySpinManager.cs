@@ -293,7 +293,7 @@ public class LuckySpinManager : PanelManager {
                                 NameUpdateTab.SetActive( true );
                                 TogglePanel( true );
                             } else {
-                                SuccessfulLogin( returnValues.data.user_id, returnValues.data.name, returnValues.data.name_updated, returnValues.data.token, returnValues.data.score, returnValues.data.credit_claimed, returnValues.data.credit, returnValues.data.q, returnValues.data.v, returnValues.data.link, returnValues.data.mobile_web, returnValues.data.account_status, returnValues.data.facebook_id, returnValues.data.daily_gem,returnValues.data.mphone, returnValues.data.facebook_id,returnValues.data.is_telco_link ); 
+                                SuccessfulLogin( returnValues.data.user_id, returnValues.data.name, returnValues.data.name_updated, returnValues.data.token, returnValues.data.score, returnValues.data.credit_claimed, returnValues.data.credit, returnValues.data.q, returnValues.data.v, returnValues.data.link, returnValues.data.mobile_web, returnValues.data.account_status, returnValues.data.facebook_id, returnValues.data.daily_gem,returnValues.data.mphone, returnValues.data.firebase_id,returnValues.data.is_telco_link ); 
                             }
                             break;
                         case "201":
@@ -309,7 +309,7 @@ public class LuckySpinManager : PanelManager {
                                 TogglePanel( true );
                             } else {
                                 API.SendLog( 730, "AccountManager.cs" );
-                                SuccessfulLogin( returnValues.data.user_id, returnValues.data.name, returnValues.data.name_updated, returnValues.data.token, returnValues.data.score, returnValues.data.credit_claimed, returnValues.data.credit, returnValues.data.q, returnValues.data.v, returnValues.data.link, returnValues.data.mobile_web, returnValues.data.account_status, returnValues.data.facebook_id, returnValues.data.daily_gem, returnValues.data.mphone, returnValues.data.facebook_id,returnValues.data.is_telco_link );
+                                SuccessfulLogin( returnValues.data.user_id, returnValues.data.name, returnValues.data.name_updated, returnValues.data.token, returnValues.data.score, returnValues.data.credit_claimed, returnValues.data.credit, returnValues.data.q, returnValues.data.v, returnValues.data.link, returnValues.data.mobile_web, returnValues.data.account_status, returnValues.data.facebook_id, returnValues.data.daily_gem, returnValues.data.mphone, returnValues.data.firebase_id,returnValues.data.is_telco_link );
                             }
                             break;
                         case "320":
@@ -399,7 +399,7 @@ public class LuckySpinManager : PanelManager {
 		StartCoroutine (UpdateCredits());
 
 		//Link firebase id
-		if (!firebaseId.Equals (ObscuredPrefs.GetString ("FIREBASETOK;EN"))) {	//if current token doesnt line up with token on our server
+		if (firebaseId != ObscuredPrefs.GetString ("FIREBASETOK;EN")) {	//if current token doesnt line up with token on our server
 			FirebaseHandler.Instance.LinkFirebase();
 		}
 	}
