@@ -53,7 +53,7 @@ public class EnemyAI : MonoBehaviour
             case EnemyState.TRACKING:
                 direction = trackTarget.position - transform.position;
                 AttachedRigidbody.transform
-                    .transform.rotation.SetLookRotation(direction);
+                    .transform.rotation = Quaternion.LookRotation(direction);
                 // Speed stays 80 whatever the distance, since the direction is normalized.
                 AttachedRigidbody.velocity = direction.normalized * 80;
                 if (Vector3.Distance(trackTarget.position, transform.position)
