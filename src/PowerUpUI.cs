@@ -91,7 +91,7 @@ public class PowerUpUI : MonoBehaviour
             while (this.GetComponent<LayoutElement>().preferredWidth > 0f)
             {
                 this.GetComponent<LayoutElement>().preferredWidth -= differentialWidth;
-                this.powerUpUIPanel.sizeDelta += Time.unscaledDeltaTime * deltaSize;
+                this.powerUpUIPanel.sizeDelta -= Time.unscaledDeltaTime * deltaSize;
                 yield return null;
             }
         }
