@@ -108,10 +108,14 @@ public class GameTests
 		play.Do("click TapToStart");
 		play.Wait(0.1f);
 		Assert.True(Active("BoostEffect") && Player.AttachedRigidbody.isKinematic);
-		Run(play, () => !Active("BoostEffect"), jumpOver: "-");
+		RectTransform bars = Host.Commands.Find("PowerUpBars").GetComponent<RectTransform>();
+		float width = 0;
+		Run(play, () => { width = Math.Max(width, bars.sizeDelta.x); return !Active("BoostEffect"); }, jumpOver: "-");
 		Assert.False(Player.isDead());
 		Assert.True(Z > 1080);
 		Assert.All(Object.FindObjectsOfType<Stone>(), s => Assert.True(s.ObstacleContainer[0].GetComponent<Animator>().GetBool("knocked")));
+		play.Wait(0.5f);
+		Assert.True(bars.sizeDelta.x < width); // the boost's bar shrinks back
 	}
 
 	[Fact]
@@ -209,6 +213,7 @@ public class GameTests
 		Buy(chase, "HeadStart");
 		chase.Do("click TapToStart");
 		Run(chase, () => Object.FindObjectsOfType<EnemyAI>().Any(e => e.transform.position.z < 1070 && e.AttachedAnimator.GetBool("tackle") && e.GetComponentInParent<ObstacleSet>().transform.position.z == 1080), 5, "-");
+		Assert.Contains(Object.FindObjectsOfType<EnemyAI>(), e => e.AttachedAnimator.GetBool("tackle") && Math.Abs(Vector3.Cross(e.transform.forward, e.AttachedRigidbody.velocity).y) < 0.01f);
 	}
 
 	[Fact]
