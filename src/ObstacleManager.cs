@@ -74,11 +74,12 @@ public class ObstacleManager : MonoBehaviour
         {
             if (toggle)
             {
+                particle.GetComponent<Renderer>().enabled = true;
                 particle.Play();
             }
             else
             {
-                particle.GetComponent<ParticleRenderer>().enabled = false;
+                particle.GetComponent<Renderer>().enabled = false;
             }
         }
         yield return null;
