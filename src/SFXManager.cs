@@ -161,7 +161,7 @@ public class SFXManager : MonoBehaviour
         if (fadeRoutine != null)
             StopCoroutine(fadeRoutine);
 
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("BGM"))
+        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("BGM", true))
         {
             fadeRoutine = StartCoroutine(FadeBGM(true));
         }
@@ -217,7 +217,7 @@ public class SFXManager : MonoBehaviour
 
     public void PlayCoinSound(bool bonus, bool dedicate, FadeMode mode, float startVolume, float endVolume)
     {
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX"))
+        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX", true))
         {
             foreach (Channel c in channels)
             {
@@ -253,7 +253,7 @@ public class SFXManager : MonoBehaviour
     /// </summary>
     public void PlaySound(Variables.SoundEffects sfx, bool dedicate = false, FadeMode mode = FadeMode.NOFADE, float startVolume = 1f, float endVolume = 1f)
     {
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX"))
+        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX", true))
         {
             foreach (Channel c in channels)
             {

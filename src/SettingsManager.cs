@@ -72,9 +72,8 @@ public class SettingsManager : MonoBehaviour
         InitializeSettingsUI(SFXButton, ObscuredPrefs.GetBool("SFX", true), SFX_ON, SFX_OFF,
             () =>
             {
-                // Defaults to false here but true in SetupSFX's icon check, so a missing key shows
-                // the ON icon yet mutes the channels.
-                var isMute = !ObscuredPrefs.GetBool("SFX", false);
+                // Defaults to true as the icon check does, so a missing key shows ON and plays.
+                var isMute = !ObscuredPrefs.GetBool("SFX", true);
 
                 foreach (var channel in SFXManager.instance.channels)
                 {
@@ -141,9 +140,8 @@ public class SettingsManager : MonoBehaviour
     public void ToggleMuteSFX()
     {
         SFXManager.instance.PlaySound(Variables.SoundEffects.MENUSELECT, false, SFXManager.FadeMode.NOFADE, 1f, 1f);
-        // GetBool without a default treats a missing key as false, so the first press turns sound
-        // on.
-        if (ObscuredPrefs.GetBool("SFX"))
+        // Defaults to true as the icon shows, so the first press turns sound off.
+        if (ObscuredPrefs.GetBool("SFX", true))
         {
             ObscuredPrefs.SetBool("SFX", false);
             ObscuredPrefs.Save();
@@ -161,7 +159,7 @@ public class SettingsManager : MonoBehaviour
     public void ToggleMuteBGM()
     {
         SFXManager.instance.PlaySound(Variables.SoundEffects.MENUSELECT, false, SFXManager.FadeMode.NOFADE, 1f, 1f);
-        if (ObscuredPrefs.GetBool("BGM"))
+        if (ObscuredPrefs.GetBool("BGM", true))
         {
             ObscuredPrefs.SetBool("BGM", false);
 

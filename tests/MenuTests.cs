@@ -168,6 +168,25 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void SettingsWithNothingStoredShowSoundOnAndTheFirstPressesTurnSoundAndMusicOff()
+	{
+		using Play play = new Play().Start(debugLauncher: true);
+		play.WaitFor("[LinkFacebookReward]", 20);
+		Assert.False(ObscuredPrefs.HasKey("SFX") || ObscuredPrefs.HasKey("BGM"));
+		play.Do("click Settings");
+		SettingsManager settings = Object.FindObjectOfType<SettingsManager>();
+		AssertShows(true, settings.SFXButton, "sound");
+		Assert.All(SFXManager.instance.channels, c => Assert.False(c.Source.mute));
+		play.Do("click SoundToggle");
+		Assert.True(Playing("menuselect"));
+		Assert.False(ObscuredPrefs.GetBool("SFX", true));
+		AssertShows(false, settings.SFXButton, "sound");
+		play.Do("click MusicToggle");
+		Assert.False(ObscuredPrefs.GetBool("BGM", true));
+		AssertShows(false, settings.BGMButton, "music");
+	}
+
+	[Fact]
 	public void SettingsAreReadBackAfterARestart()
 	{
 		using Play play = AtMenu();
