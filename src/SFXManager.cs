@@ -192,7 +192,7 @@ public class SFXManager : MonoBehaviour
             }
 
             time = Time.realtimeSinceStartup + (BGM.clip.length - 2);
-            // UnloadBGM clears fadeRoutine and stops this routine, so the null check ends the wait
+            // UnloadBGM and LoadBGM stop this routine; a cleared fadeRoutine also ends the wait
             // early.
             while (Time.realtimeSinceStartup < time && fadeRoutine != null) { yield return null; }
 
@@ -207,11 +207,12 @@ public class SFXManager : MonoBehaviour
                 time = Time.realtimeSinceStartup + 0.1f;
                 BGM.volume -= 0.1f;
             }
+            // Cleared before looping, so the fade-in LoadBGM starts keeps its reference.
+            fadeRoutine = null;
             if ((bool)BGMLoop)
                 LoadBGM();
         }
 
-        fadeRoutine = null;
         yield return null;
     }
 

@@ -187,6 +187,21 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void MusicTurnedBackOnFadesOutAndInAgainAtEachEndOfItsTrack()
+	{
+		using Play play = AtMenu();
+		AudioSource music = SFXManager.instance.BGM;
+		music.clip.length = 4; // a short track, so its ends come quickly
+		play.Do("click Settings");
+		play.Do("click MusicToggle");
+		play.Do("click MusicToggle");
+		int fadeOuts = 0;
+		float last = music.volume;
+		Engine.Run(9, () => { if (music.volume < last && last >= 1) fadeOuts++; last = music.volume; return fadeOuts == 2; });
+		Assert.Equal(2, fadeOuts);
+	}
+
+	[Fact]
 	public void SettingsAreReadBackAfterARestart()
 	{
 		using Play play = AtMenu();
