@@ -29,9 +29,9 @@ public class SlideInPanelManager : PanelManager {
                 backButton.interactable = true;
 
             }
-            // The animator gets the pre-flip state, so "isOpen" is true when the panel was closed
-            // and is now opening.
-            sliderAnimation.SetBool("isOpen", toggled);
+            // The animator gets the new state, so "isOpen" is true when the panel was closed and is
+            // now opening.
+            sliderAnimation.SetBool("isOpen", !toggled);
             toggled = !toggled;
         }
 
