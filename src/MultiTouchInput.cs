@@ -11,8 +11,9 @@ public class MultiTouchInput : MonoBehaviour,IPointerDownHandler,IPointerUpHandl
     }
 
     public void OnPointerUp(PointerEventData eventData) {
-        // A release keeps the touch flag while any finger is still down.
-        if (Input.touchCount == 0)
+        // A release keeps the touch flag while any other finger is still down; the lifted touch is
+        // still counted in its own frame.
+        if (Input.touchCount <= 1)
             isTouched = false;
     }
 
