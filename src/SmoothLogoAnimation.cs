@@ -16,7 +16,8 @@ public class SmoothLogoAnimation : MonoBehaviour
     {
         if (SceneManager.GetActiveScene().name.Equals("Game"))
         {
-            Destroy(instance.gameObject);
+            if (instance != null)
+                Destroy(instance.gameObject);
             Destroy(this.gameObject);
         }
         else
