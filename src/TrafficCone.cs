@@ -4,16 +4,18 @@ using UnityEngine;
 public class TrafficCone : ObstacleSet
 {
     /// <summary>
-    /// Local positions captured once at start, so cones knocked about during play can be put back
-    /// before reuse.
+    /// Local positions and rotations captured once at start, so cones knocked about during play can
+    /// be put back before reuse.
     /// </summary>
     private Dictionary<Transform, Vector3> ConeInitialPositions = new Dictionary<Transform, Vector3>();
+    private Dictionary<Transform, Quaternion> ConeInitialRotations = new Dictionary<Transform, Quaternion>();
 
     protected override void ExtendedStart()
     {
         foreach (Rigidbody bod in this.transform.GetComponentsInChildren<Rigidbody>())
         {
             ConeInitialPositions[bod.transform] = bod.transform.localPosition;
+            ConeInitialRotations[bod.transform] = bod.transform.localRotation;
         }
     }
 
@@ -25,6 +27,7 @@ public class TrafficCone : ObstacleSet
         foreach (KeyValuePair<Transform, Vector3> pair in ConeInitialPositions)
         {
             pair.Key.localPosition = pair.Value;
+            pair.Key.localRotation = ConeInitialRotations[pair.Key];
         }
     }
 }
