@@ -86,11 +86,15 @@ public class TerrainObject : MonoBehaviour
                 bones.Add(bone);
             }
 
-            // Renderers without a main texture add no atlas rect, which shifts every later rect
-            // against its mesh.
+            // Renderers without a main texture add a plain white rect, so every rect stays in step
+            // with its mesh.
             if (smr.material.mainTexture != null)
             {
                 textures.Add(smr.material.mainTexture as Texture2D);
+            }
+            else
+            {
+                textures.Add(Texture2D.whiteTexture);
             }
 
             CombineInstance combineInstance = new CombineInstance();
@@ -105,7 +109,7 @@ public class TerrainObject : MonoBehaviour
         List<Matrix4x4> poses = new List<Matrix4x4>();
         for (int i = 0; i < bones.Count; i++)
         {
-            poses.Add(bones[i].worldToLocalMatrix * transform.worldToLocalMatrix);
+            poses.Add(bones[i].worldToLocalMatrix * transform.localToWorldMatrix);
         }
 
         SkinnedMeshRenderer smr2 = gameObject.AddComponent<SkinnedMeshRenderer>();
@@ -120,13 +124,13 @@ public class TerrainObject : MonoBehaviour
 
         int k = 0;
         int qtyPreviousMeshes = 0;
-        // Rects are walked in the same order meshes were combined; k moves on once a mesh's vertex
-        // count has been used.
+        // Rects are walked in the same order meshes were combined; k moves on after a mesh's last
+        // vertex has been mapped.
         for (int i = 0; i < newUV.Length; i++)
         {
             newUV[i].x = Mathf.Lerp(rects[k].xMin, rects[k].xMax, oldUV[i].x);
             newUV[i].y = Mathf.Lerp(rects[k].yMin, rects[k].yMax, oldUV[i].y);
-            if (i >= vertexCounts[k] + qtyPreviousMeshes)
+            if (i + 1 >= vertexCounts[k] + qtyPreviousMeshes)
             {
                 qtyPreviousMeshes += vertexCounts[k];
                 k++;

@@ -15,6 +15,7 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		internal byte[] data = new byte[0];
+		public static Texture2D whiteTexture { get; } = new Texture2D(4, 4);
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		public bool LoadImage(byte[] bytes)
