@@ -103,6 +103,9 @@ public class TutorialManager : MonoBehaviour
             DialogueHolder.GetChild(index).gameObject.SetActive(false);
 
             index--;
+            // Panels of the other control type are skipped back over, as Next skips them.
+            while (index > 0 && (tutorialtype == TutorialType.TAP ? TiltHelpList : TapHelpList).Contains(DialogueHolder.GetChild(index).gameObject))
+                index--;
 
             DialogueHolder.GetChild(index).gameObject.SetActive(true);
         }
@@ -120,9 +123,9 @@ public class TutorialManager : MonoBehaviour
         {
             bool result = false;
 
-            // This skips panels of the other control type. The loop can run past the last child,
-            // and GetChild then throws.
-            while (!result)
+            // This skips panels of the other control type; when they run to the end, the tutorial
+            // ends as it does after the last panel.
+            while (!result && index < DialogueHolder.childCount)
             {
                 result = true;
 
@@ -159,7 +162,10 @@ public class TutorialManager : MonoBehaviour
             }
 
             SFXManager.instance.PlaySound(Variables.SoundEffects.MENUSELECT, false, SFXManager.FadeMode.NOFADE, 1f, 1f);
-            DialogueHolder.GetChild(index).gameObject.SetActive(true);
+            if (index < DialogueHolder.childCount)
+                DialogueHolder.GetChild(index).gameObject.SetActive(true);
+            else
+                Resume();
         }
         else
         {
