@@ -160,7 +160,7 @@ public class MenuManager : MonoBehaviour
     }
 
     public void TnC() {
-        Application.OpenURL("www.google.com");
+        Application.OpenURL("https://www.google.com");
     }
 
     public void Quit() {

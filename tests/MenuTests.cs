@@ -82,7 +82,7 @@ public class MenuTests
 		}
 		play.Do("click Settings");
 		Assert.Contains("[MusicToggle]", play.Screen());
-		Printed(play, "[OpenURL] www.google.com", "click Terms");
+		Printed(play, "[OpenURL] https://www.google.com", "click Terms");
 		play.Do("click GemCount");
 		Assert.True(menu.inAppPurchaseManager.MainPanel.activeSelf);
 	}
