@@ -161,7 +161,7 @@ public class SFXManager : MonoBehaviour
         if (fadeRoutine != null)
             StopCoroutine(fadeRoutine);
 
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("BGM"))
+        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("BGM", true))
         {
             fadeRoutine = StartCoroutine(FadeBGM(true));
         }
@@ -192,7 +192,7 @@ public class SFXManager : MonoBehaviour
             }
 
             time = Time.realtimeSinceStartup + (BGM.clip.length - 2);
-            // UnloadBGM clears fadeRoutine and stops this routine, so the null check ends the wait
+            // UnloadBGM and LoadBGM stop this routine; a cleared fadeRoutine also ends the wait
             // early.
             while (Time.realtimeSinceStartup < time && fadeRoutine != null) { yield return null; }
 
@@ -207,17 +207,18 @@ public class SFXManager : MonoBehaviour
                 time = Time.realtimeSinceStartup + 0.1f;
                 BGM.volume -= 0.1f;
             }
+            // Cleared before looping, so the fade-in LoadBGM starts keeps its reference.
+            fadeRoutine = null;
             if ((bool)BGMLoop)
                 LoadBGM();
         }
 
-        fadeRoutine = null;
         yield return null;
     }
 
     public void PlayCoinSound(bool bonus, bool dedicate, FadeMode mode, float startVolume, float endVolume)
     {
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX"))
+        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX", true))
         {
             foreach (Channel c in channels)
             {
@@ -253,7 +254,7 @@ public class SFXManager : MonoBehaviour
     /// </summary>
     public void PlaySound(Variables.SoundEffects sfx, bool dedicate = false, FadeMode mode = FadeMode.NOFADE, float startVolume = 1f, float endVolume = 1f)
     {
-        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX"))
+        if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("SFX", true))
         {
             foreach (Channel c in channels)
             {

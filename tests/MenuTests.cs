@@ -82,7 +82,7 @@ public class MenuTests
 		}
 		play.Do("click Settings");
 		Assert.Contains("[MusicToggle]", play.Screen());
-		Printed(play, "[OpenURL] www.google.com", "click Terms");
+		Printed(play, "[OpenURL] https://www.google.com", "click Terms");
 		play.Do("click GemCount");
 		Assert.True(menu.inAppPurchaseManager.MainPanel.activeSelf);
 	}
@@ -165,6 +165,40 @@ public class MenuTests
 		play.Do("click Settings");
 		Assert.Contains("[ControlsToggle] TILT", play.Screen());
 		Assert.DoesNotContain("[Unsubscribe]", play.Screen());
+	}
+
+	[Fact]
+	public void SettingsWithNothingStoredShowSoundOnAndTheFirstPressesTurnSoundAndMusicOff()
+	{
+		using Play play = new Play().Start(debugLauncher: true);
+		play.WaitFor("[LinkFacebookReward]", 20);
+		Assert.False(ObscuredPrefs.HasKey("SFX") || ObscuredPrefs.HasKey("BGM"));
+		play.Do("click Settings");
+		SettingsManager settings = Object.FindObjectOfType<SettingsManager>();
+		AssertShows(true, settings.SFXButton, "sound");
+		Assert.All(SFXManager.instance.channels, c => Assert.False(c.Source.mute));
+		play.Do("click SoundToggle");
+		Assert.True(Playing("menuselect"));
+		Assert.False(ObscuredPrefs.GetBool("SFX", true));
+		AssertShows(false, settings.SFXButton, "sound");
+		play.Do("click MusicToggle");
+		Assert.False(ObscuredPrefs.GetBool("BGM", true));
+		AssertShows(false, settings.BGMButton, "music");
+	}
+
+	[Fact]
+	public void MusicTurnedBackOnFadesOutAndInAgainAtEachEndOfItsTrack()
+	{
+		using Play play = AtMenu();
+		AudioSource music = SFXManager.instance.BGM;
+		music.clip.length = 4; // a short track, so its ends come quickly
+		play.Do("click Settings");
+		play.Do("click MusicToggle");
+		play.Do("click MusicToggle");
+		int fadeOuts = 0;
+		float last = music.volume;
+		Engine.Run(9, () => { if (music.volume < last && last >= 1) fadeOuts++; last = music.volume; return fadeOuts == 2; });
+		Assert.Equal(2, fadeOuts);
 	}
 
 	[Fact]
