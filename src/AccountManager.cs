@@ -223,7 +223,6 @@ public class AccountManager : PanelManager {
 	protected void DoAPICall(string debugName, WWWForm form, Action<string> CallBackString, string url = null){
 		Loading (true);
 		HideError ();
-		string prefix = string.Empty;
 		string URL = string.Empty;
 
 		if (url != null && !string.IsNullOrEmpty (url)) {
