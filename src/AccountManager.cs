@@ -255,7 +255,7 @@ public class AccountManager : PanelManager {
 				case "200":
 					Loading(false);
 					API.SendLog(485, "AccountManager.cs");
-					string playerVersion = data.data.android_version;
+					string serverVersion = data.data.android_version;
 					string gameVersion = Application.version;
 					// Only the major and minor segments of each version string are compared. For
 					// example, "1.4.2" becomes ["1","4"]. An update is prompted when the server's
@@ -264,15 +264,15 @@ public class AccountManager : PanelManager {
 					string[] game = gameVersion.Split('.');
 					Array.Resize (ref game, 2);
 
-					if (playerVersion != string.Empty) {
+					if (serverVersion != string.Empty) {
 						// Server versions with fewer than two segments, and empty ones, skip the
 						// comparison and continue straight to afterSuccess.
-						if (playerVersion.Split ('.').Length >= 2) {
-							string[] dService = playerVersion.Split ('.');
-							Array.Resize (ref dService, 2);
+						if (serverVersion.Split ('.').Length >= 2) {
+							string[] server = serverVersion.Split ('.');
+							Array.Resize (ref server, 2);
 							// int.Parse throws on non-numeric segments, and the app's version
 							// string must have at least two segments for game[1] to exist.
-							if (int.Parse (dService [0]) > int.Parse (game [0]) || (int.Parse (dService [0]) == int.Parse (game [0]) && int.Parse (dService [1]) > int.Parse (game [1]))) {
+							if (int.Parse (server [0]) > int.Parse (game [0]) || (int.Parse (server [0]) == int.Parse (game [0]) && int.Parse (server [1]) > int.Parse (game [1]))) {
 								UpdateAppPrompt.SetActive (true);
 							} else {
 								StartCoroutine (afterSuccess);
