@@ -674,8 +674,8 @@ public class AccountManager : PanelManager {
 	protected virtual IEnumerator UpdateCredits(){
 		API.SendLog(1021, "AccountManager.cs");
 		// Reads the stored credits and writes the same value back.
-		int diff = ObscuredPrefs.GetInt ("premium_leagueofstrikers", 0);
-		ObscuredPrefs.SetInt ("premium_leagueofstrikers", diff);
+		int credits = ObscuredPrefs.GetInt ("premium_leagueofstrikers", 0);
+		ObscuredPrefs.SetInt ("premium_leagueofstrikers", credits);
 
 		// Waits half a second in unscaled time before running the post-login action.
 		float timeOut = Time.realtimeSinceStartup + 0.5f;
