@@ -628,11 +628,11 @@ public class AccountManager : PanelManager {
 		try{
 			API.SendLog(994, "AccountManager.cs");
 			string pw = Encoding.UTF8.GetString ( Singleton<Utils>.Instance.FromUrlSafeBase64 (v));
-			byte[] ssData = Singleton<Utils>.Instance.FromUrlSafeBase64 (zip);
+			byte[] zipData = Singleton<Utils>.Instance.FromUrlSafeBase64 (zip);
 			string tempFile = Singleton<Utils>.Instance.DirPath + "/file.zip";
-			File.WriteAllBytes (tempFile, ssData);
-			using (ZipFile zip1 = ZipFile.Read (tempFile)) {
-				foreach (ZipEntry e in zip1) {
+			File.WriteAllBytes (tempFile, zipData);
+			using (ZipFile zipFile = ZipFile.Read (tempFile)) {
+				foreach (ZipEntry e in zipFile) {
 					// Entries that would land outside DirPath are skipped rather than extracted.
 					if (!IsInsideFolder (Singleton<Utils>.Instance.DirPath, e.FileName)) {
 						continue;
