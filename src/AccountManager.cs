@@ -445,7 +445,7 @@ public class AccountManager : PanelManager {
 					// This clears all PlayerPrefs and reloads the first scene, which resets the
 					// whole local state.
 					PlayerPrefs.DeleteAll();
-					UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+					UnityEngine.SceneManagement.SceneManager.LoadScene(Variables.LevelNames.Launch);
 					break;
 				default:
 					DataVault.instance.SharedUIElement.ToggleRetryLastAPI(() => {

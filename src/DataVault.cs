@@ -339,7 +339,7 @@ public class DataVault : MonoBehaviour
     {
         SharedUIElement.ToggleReconnect(false);
 
-        SceneManager.LoadSceneAsync(0);
+        SceneManager.LoadSceneAsync(Variables.LevelNames.Launch);
     }
 
     List<Action> UploadScoreSequence = new List<Action>();
