@@ -306,19 +306,19 @@ public class DataVault : MonoBehaviour
 
     public StoreEntry GetStore(string APIType)
     {
-        Variables.Providers tempStore = Variables.Providers.FREE;
+        Variables.Providers storeProvider = Variables.Providers.FREE;
 
         foreach (Variables.Providers providerEnum in Enum.GetValues(typeof(Variables.Providers)))
         {
             if (APIType.ToString().ToLowerInvariant().Contains(providerEnum.ToString().ToLowerInvariant()))
             {
-                tempStore = providerEnum;
+                storeProvider = providerEnum;
                 break;
             }
         }
 
         int storeindex = 0;
-        switch (tempStore)
+        switch (storeProvider)
         {
             case Variables.Providers.MELREVEX:
             case Variables.Providers.FENTETOR:
