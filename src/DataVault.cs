@@ -310,7 +310,7 @@ public class DataVault : MonoBehaviour
 
         foreach (Variables.Providers providerEnum in Enum.GetValues(typeof(Variables.Providers)))
         {
-            if (APIType.ToString().ToLowerInvariant().Contains(providerEnum.ToString().ToLowerInvariant()))
+            if (APIType.ToLowerInvariant().Contains(providerEnum.ToString().ToLowerInvariant()))
             {
                 storeProvider = providerEnum;
                 break;
