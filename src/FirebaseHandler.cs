@@ -360,11 +360,9 @@ public class FirebaseHandler : MonoBehaviour
     #region API
     protected void DoAPICall(string debugName, WWWForm form, UnityAction<string> CallBackString)
     {
-        bool resultIsUnusableByScript = false;
         // The loading overlay is hidden again in the callback, whatever the response.
         DataVault.instance.SharedUIElement.ToggleLoading(true);
         DataVault.instance.SharedUIElement.HideError();
-        string finalresponse = string.Empty;
         UnirxConnection.getInstance().callPostConnection(API.instance.SERVER_URL, debugName, form,
             (resultResponse) =>
             {
