@@ -172,18 +172,18 @@ public class FirebaseHandler : MonoBehaviour
         }
     }
 
-    public void OnTokenReceived(object sender, TokenReceivedEventArgs token)
+    public void OnTokenReceived(object sender, TokenReceivedEventArgs e)
     {
         if (Debug.isDebugBuild)
         {
-            UnityEngine.Debug.Log("FCM key = " + token.Token);
+            UnityEngine.Debug.Log("FCM key = " + e.Token);
         }
 
         // The stored key is spelled exactly this way; the same string is read back in LinkFirebase
         // and must stay identical.
-        if (!token.Token.Equals(ObscuredPrefs.GetString("FIREBASETOK;EN")))
+        if (!e.Token.Equals(ObscuredPrefs.GetString("FIREBASETOK;EN")))
         {
-            ObscuredPrefs.SetString("FIREBASETOK;EN", token.Token);
+            ObscuredPrefs.SetString("FIREBASETOK;EN", e.Token);
             ObscuredPrefs.Save();
 
             // Only a changed token marks the device for relinking, so an identical token never
