@@ -30,8 +30,6 @@ public class Encryption : IEncryption
             throw new ArgumentNullException("password");
         }
 
-        AesCryptoServiceProvider provider = new AesCryptoServiceProvider();
-
         using (AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider())
         {
             aesProvider.Key = GetAesKey(password);
