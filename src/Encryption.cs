@@ -71,9 +71,7 @@ public class Encryption : IEncryption
 
                 using (ICryptoTransform decryptTrans = aesProvider.CreateDecryptor())
                 {
-                    byte[] cipherTextBytes = cipherBytes;
-
-                    byte[] plainBytes = decryptTrans.TransformFinalBlock(cipherTextBytes, 0, cipherTextBytes.Length);
+                    byte[] plainBytes = decryptTrans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
                     aesProvider.Clear();
 
                     return Encoding.UTF8.GetString(plainBytes);
@@ -112,9 +110,7 @@ public class Encryption : IEncryption
 
                 using (ICryptoTransform decryptTrans = aesProvider.CreateDecryptor())
                 {
-                    byte[] cipherTextBytes = cipherBytes;
-
-                    byte[] plainBytes = decryptTrans.TransformFinalBlock(cipherTextBytes, 0, cipherTextBytes.Length);
+                    byte[] plainBytes = decryptTrans.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
                     aesProvider.Clear();
 
                     plainText = Encoding.UTF8.GetString(plainBytes);
