@@ -163,13 +163,13 @@ public class RSAEncryptor {
 			.Split('&')
 			.Select(x => x.Split('='));
 		
-		Dictionary<string,string> wwwForm = new Dictionary<string, string>();
+		Dictionary<string,string> formFields = new Dictionary<string, string>();
 
 		foreach(var item in fields){
-			wwwForm.Add( item[0] , item[1]);
+			formFields.Add( item[0] , item[1]);
 		}
 
-		return wwwForm;
+		return formFields;
 	}
 
 	/// <summary>
