@@ -254,13 +254,13 @@ public class API {
 
 	}
 
-	public static WWWForm UploadScoreSecure(string c1, string c2, string c3)
+	public static WWWForm UploadScoreSecure(string uplink, string code, string hash)
 	{
 
 		WWWForm form = instance.UploadScoreSecureForm ();
-		// c1 is not used. Only c2 and c3 are sent, as code and hash.
-		form.AddField ("code", c2);
-		form.AddField ("hash", c3);
+		// uplink is not used. Only code and hash are sent.
+		form.AddField ("code", code);
+		form.AddField ("hash", hash);
 		return form;
 	}
 
