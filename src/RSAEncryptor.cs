@@ -205,13 +205,13 @@ public class RSAEncryptor {
 		return Sb.ToString();
 	}
 
-	public WWWForm UploadScoreForm(string c1, string c2, string c3) {
+	public WWWForm UploadScoreForm(string command, string code, string hash) {
 
         WWWForm form = new WWWForm();
 
-        form.AddField("c", c1);
-        form.AddField("code", c2);
-        form.AddField("hash", c3);
+        form.AddField("c", command);
+        form.AddField("code", code);
+        form.AddField("hash", hash);
 
 		return form;
 	}
