@@ -23,13 +23,13 @@ namespace PelleVio
 		[SerializeField]
 		public TelcoData[] TelcoDataAry;
 
-		TELCO_HOST exisitingTelco;
+		TELCO_HOST existingTelco;
 
 		public void SetExistingTelco (TELCO_HOST telco) {
-			this.exisitingTelco = telco;
+			this.existingTelco = telco;
 		}
 		public TELCO_HOST GetExistingTelco () {
-			return exisitingTelco;
+			return existingTelco;
 		}
 
 
