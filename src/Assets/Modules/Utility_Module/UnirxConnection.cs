@@ -18,12 +18,9 @@ namespace Assets.Modules.Utility_Module {
 
         public static UnirxConnection getInstance() {
 
-            var Instance = _instance == null ? new UnirxConnection() : _instance;
+            _instance = _instance == null ? new UnirxConnection() : _instance;
 
-
-            _instance = Instance;
-
-            return Instance;
+            return _instance;
 
         }
 
