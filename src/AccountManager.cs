@@ -223,20 +223,20 @@ public class AccountManager : PanelManager {
 	protected void DoAPICall(string debugName, WWWForm form, Action<string> CallBackString, string url = null){
 		Loading (true);
 		HideError ();
-		string URL = string.Empty;
+		string callUrl = string.Empty;
 
 		if (url != null && !string.IsNullOrEmpty (url)) {
-			URL = url;
+			callUrl = url;
 		} else {
 			// The token login is recognised by its form's content.
 			if (System.Linq.Enumerable.SequenceEqual (form.data, API.DoTokenLogin ().data)) {
-				URL = telco.MSISDNLink;
+				callUrl = telco.MSISDNLink;
 			} else {
-				URL = telco.APILink;
+				callUrl = telco.APILink;
 			}
 		}
 
-		UnirxConnection.getInstance ().callPostConnection (URL, debugName, form, (string resultResponse) => {
+		UnirxConnection.getInstance ().callPostConnection (callUrl, debugName, form, (string resultResponse) => {
 			Loading(false);
 			CallBackString(resultResponse);
 		}, () => {
