@@ -57,9 +57,9 @@ public class RSAEncryptor {
 			StreamReader textReader = File.OpenText(Singleton<Utils>.Instance.KeyPath); 
 			PemReader pemReader = new PemReader(textReader);
 
-			var keyPair = pemReader.ReadObject();
+			var pemObject = pemReader.ReadObject();
 
-			AsymmetricKeyParameter asymmetricKeyParameter = (AsymmetricKeyParameter)keyPair;
+			AsymmetricKeyParameter asymmetricKeyParameter = (AsymmetricKeyParameter)pemObject;
 			
 			Singleton<Utils>.Instance.PublicKeyParam = asymmetricKeyParameter;
 
