@@ -106,10 +106,10 @@ public class EquipmentManager : MonoBehaviour {
     HairModel = DataVault.instance.SharedUIElement.HairTransforms;
 
     // These are fixed indices per type, stored here by Start.
-    MaterialIndexReference[Variables.EquipmentType.HAIRBAND] = 1;
-    MaterialIndexReference[Variables.EquipmentType.UNIFORM] = 2;
-    MaterialIndexReference[Variables.EquipmentType.SHOES] = 4;
-    MaterialIndexReference[Variables.EquipmentType.SOCKS] = 3;
+    MaterialIndexReference[Variables.EquipmentType.HAIRBAND] = Variables.InGameConstants.HairbandMaterialIndex;
+    MaterialIndexReference[Variables.EquipmentType.UNIFORM] = Variables.InGameConstants.JerseyMaterialIndex;
+    MaterialIndexReference[Variables.EquipmentType.SHOES] = Variables.InGameConstants.ShoeMaterialIndex;
+    MaterialIndexReference[Variables.EquipmentType.SOCKS] = Variables.InGameConstants.SocksMaterialIndex;
   }
 
   /// <summary>
