@@ -62,8 +62,7 @@ public class EquipmentManager : MonoBehaviour {
         jsonstring => {
           // An empty response leaves every storefront unbuilt and shows no retry prompt.
           if (string.IsNullOrEmpty(jsonstring)) return;
-          EquipmentShopJSON equipmentResult = new EquipmentShopJSON();
-          equipmentResult = JsonReader.Deserialize<EquipmentShopJSON>(jsonstring);
+          EquipmentShopJSON equipmentResult = JsonReader.Deserialize<EquipmentShopJSON>(jsonstring);
 
           // The status is compared as the string "200", not as a number.
           switch (equipmentResult.status) {
