@@ -48,15 +48,14 @@ public class PurchasablePowerupsManager : MonoBehaviour
     /// </summary>
     public void ConstructPowerupsStorefront(Dictionary<int, int> PowerupsOwned)
     {
-        Transform listingholder = PurchasePanelHolder;
         // Instantiate listings using Definitions
         for (int index = 0; index < DataVault.instance.PurchasablePowerupsDefinitionReference.Count; index++)
         {
             // Dictionary keys are the definition's type, so two definitions sharing a type leave
             // only the later listing reachable.
-            PurchasablePowerupsReference[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type] = ((GameObject)Instantiate(PurchasablePowerupListingPrefab, Vector3.zero, Quaternion.identity)).GetComponent<PurchasablePowerupsComponent>();
+            PurchasablePowerupsReference[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type] = Instantiate(PurchasablePowerupListingPrefab, Vector3.zero, Quaternion.identity).GetComponent<PurchasablePowerupsComponent>();
             GameObject listingprefab = PurchasablePowerupsReference[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type].gameObject;
-            listingprefab.transform.SetParent(listingholder);
+            listingprefab.transform.SetParent(PurchasePanelHolder);
             // Position and scale are reset after SetParent because reparenting keeps world values,
             // which would offset or scale the listing under a scaled canvas.
             listingprefab.transform.localPosition = Vector3.zero;
