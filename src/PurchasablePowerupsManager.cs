@@ -54,32 +54,32 @@ public class PurchasablePowerupsManager : MonoBehaviour
             // Dictionary keys are the definition's type, so two definitions sharing a type leave
             // only the later listing reachable.
             PurchasablePowerupsReference[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type] = Instantiate(PurchasablePowerupListingPrefab, Vector3.zero, Quaternion.identity).GetComponent<PurchasablePowerupsComponent>();
-            GameObject listingprefab = PurchasablePowerupsReference[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type].gameObject;
-            listingprefab.transform.SetParent(PurchasePanelHolder);
+            GameObject listing = PurchasablePowerupsReference[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type].gameObject;
+            listing.transform.SetParent(PurchasePanelHolder);
             // Position and scale are reset after SetParent because reparenting keeps world values,
             // which would offset or scale the listing under a scaled canvas.
-            listingprefab.transform.localPosition = Vector3.zero;
-            listingprefab.transform.localScale = Vector3.one;
-            string id = string.Empty;
+            listing.transform.localPosition = Vector3.zero;
+            listing.transform.localScale = Vector3.one;
+            string ownedCount = string.Empty;
             if (PowerupsOwned.ContainsKey(DataVault.instance.PurchasablePowerupsDefinitionReference[index].item_id))
-                id = PowerupsOwned[DataVault.instance.PurchasablePowerupsDefinitionReference[index].item_id].ToString();
-            listingprefab.GetComponent<PurchasablePowerupsComponent>().ConstructListing
+                ownedCount = PowerupsOwned[DataVault.instance.PurchasablePowerupsDefinitionReference[index].item_id].ToString();
+            listing.GetComponent<PurchasablePowerupsComponent>().ConstructListing
                                                                 (
                                                                 DataVault.instance.PurchasablePowerupsDefinitionReference[index].type,
                                                                 DataVault.instance.PurchasablePowerupsDefinitionReference[index].image,
                                                                 DataVault.instance.PurchasablePowerupsDefinitionReference[index].name,
                                                                 DataVault.instance.PurchasablePowerupsDefinitionReference[index].description,
                                                                 DataVault.instance.PurchasablePowerupsDefinitionReference[index].cost.ToString(),
-                                                                id,
+                                                                ownedCount,
                                                                 delegate
                                                                     {
-                                                                        DoPurchase(listingprefab.GetComponent<PurchasablePowerupsComponent>().type);
+                                                                        DoPurchase(listing.GetComponent<PurchasablePowerupsComponent>().type);
                                                                     },
 
                                                                 delegate
                                                                     {
                                                                         SFXManager.instance.PlaySound(Variables.SoundEffects.MENURETURN, false, SFXManager.FadeMode.NOFADE, 1f, 1f);
-                                                                        listingprefab.SetActive(false);
+                                                                        listing.SetActive(false);
                                                                         PurchasePanelHolder.gameObject.SetActive(false);
                                                                         Storefront.SetActive(true);
                                                                     }
@@ -87,9 +87,9 @@ public class PurchasablePowerupsManager : MonoBehaviour
             // The owned count is cached under the type name, the same key DoPurchase and
             // UpdatePowerupCount read. Example: item_id 7 owned 3 times stores 3 under "HEADSTART"
             // if that definition's type is HEADSTART.
-            if (id != string.Empty)
+            if (ownedCount != string.Empty)
                 CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt(DataVault.instance.PurchasablePowerupsDefinitionReference[index].type.ToString(), PowerupsOwned[DataVault.instance.PurchasablePowerupsDefinitionReference[index].item_id]);
-            PurchaseOpenButton[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type] = listingprefab;
+            PurchaseOpenButton[DataVault.instance.PurchasablePowerupsDefinitionReference[index].type] = listing;
         }
         // One Save after the loop flushes every SetInt made in it.
         CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
