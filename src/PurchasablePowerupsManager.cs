@@ -345,7 +345,7 @@ public class PurchasablePowerupsManager : MonoBehaviour
 
         if (!debugName.Equals("API Logging") && Debug.isDebugBuild)
         {
-            Debug.Log(string.Empty + debugName + " url : " + API.instance.SERVER_URL);
+            Debug.Log(debugName + " url : " + API.instance.SERVER_URL);
             Debug.Log("form : " + Encoding.UTF8.GetString(form.data));
         }
         string finalresponse = string.Empty;
@@ -354,12 +354,12 @@ public class PurchasablePowerupsManager : MonoBehaviour
         float timeout = Time.realtimeSinceStartup + 10f;
         // An empty LocalResponse means no answer yet. A response that is itself empty cannot be
         // told apart from a timeout.
-        while (Time.realtimeSinceStartup < timeout && DataVault.instance.LocalResponse() == (CodeStage.AntiCheat.ObscuredTypes.ObscuredString)string.Empty)
+        while (Time.realtimeSinceStartup < timeout && DataVault.instance.LocalResponse() == string.Empty)
             yield return null;
         // Timeout is reported only when the deadline has passed with still no response.
-        if (Time.realtimeSinceStartup > timeout && DataVault.instance.LocalResponse() == (CodeStage.AntiCheat.ObscuredTypes.ObscuredString)string.Empty)
+        if (Time.realtimeSinceStartup > timeout && DataVault.instance.LocalResponse() == string.Empty)
             DataVault.instance.Timeout();
-        if (DataVault.instance.LocalResponse() != (CodeStage.AntiCheat.ObscuredTypes.ObscuredString)string.Empty)
+        if (DataVault.instance.LocalResponse() != string.Empty)
             finalresponse = DataVault.instance.LocalResponse();
 
         DataVault.instance.SharedUIElement.ToggleLoading(false);
