@@ -271,21 +271,21 @@ public class IAPPowerUpUIManager : MonoBehaviour
     public void InstantiateListing(Variables.PurchasablePowerupType type)
     {
         PurchasablePowerupsDefinition powerupdef = new PurchasablePowerupsDefinition();
-        foreach(PurchasablePowerupsDefinition i in DataVault.instance.PurchasablePowerupsDefinitionReference)
+        foreach(PurchasablePowerupsDefinition definition in DataVault.instance.PurchasablePowerupsDefinitionReference)
         {
-            if (type.Equals(i.type))
+            if (type.Equals(definition.type))
             {
-                powerupdef = i;
+                powerupdef = definition;
                 break;
             }
         }
 
-        GameObject listingprefab = Instantiate(PowerupListingPrefab, Vector3.zero, Quaternion.identity);
-        listingprefab.transform.SetParent(transform);
-        listingprefab.transform.localPosition = Vector3.zero;
-        listingprefab.transform.localScale = Vector3.one;
+        GameObject listing = Instantiate(PowerupListingPrefab, Vector3.zero, Quaternion.identity);
+        listing.transform.SetParent(transform);
+        listing.transform.localPosition = Vector3.zero;
+        listing.transform.localScale = Vector3.one;
         // If no definition matches, the listing is built from a default definition.
-        listingprefab.GetComponent<PurchasablePowerupsComponent>().ConstructListing(
+        listing.GetComponent<PurchasablePowerupsComponent>().ConstructListing(
             powerupdef.type, 
             powerupdef.image, 
             powerupdef.name, 
@@ -294,11 +294,11 @@ public class IAPPowerUpUIManager : MonoBehaviour
             ObscuredPrefs.GetInt(powerupdef.type.ToString(), 0).ToString(),
             () =>
             {
-                PurchasablePowerupsManagerReference.DoPurchase(listingprefab.GetComponent<PurchasablePowerupsComponent>().type);
+                PurchasablePowerupsManagerReference.DoPurchase(listing.GetComponent<PurchasablePowerupsComponent>().type);
             },
             () =>
             {
-                listingprefab.SetActive(false);
+                listing.SetActive(false);
             }
         );
     }
@@ -308,11 +308,11 @@ public class IAPPowerUpUIManager : MonoBehaviour
     {
         SFXManager.instance.PlaySound(Variables.SoundEffects.MENUSELECT, false, SFXManager.FadeMode.NOFADE);
         PurchasablePowerupsDefinition powerupdef = null;
-        foreach (PurchasablePowerupsDefinition i in DataVault.instance.PurchasablePowerupsDefinitionReference)
+        foreach (PurchasablePowerupsDefinition definition in DataVault.instance.PurchasablePowerupsDefinitionReference)
         {
-            if( i.type == powerupButton.multipleArguments.purchasablePowerType)
+            if( definition.type == powerupButton.multipleArguments.purchasablePowerType)
             {
-                powerupdef = i;
+                powerupdef = definition;
                 break;
             }
         }
@@ -405,11 +405,11 @@ public class IAPPowerUpUIManager : MonoBehaviour
 
     public void ToggleTab(Variables.PurchasablePowerupType type, bool toggle)
     {
-        foreach(IAPPowerUpUITab i in Tabs)
+        foreach(IAPPowerUpUITab powerupTab in Tabs)
         {
-            if(i.type == type)
+            if(powerupTab.type == type)
             {
-                i.tab.SetActive(toggle);
+                powerupTab.tab.SetActive(toggle);
                 break;
             }
         }
