@@ -76,10 +76,7 @@ public class IAPPowerUpUIManager : MonoBehaviour
         ActivatePowerups();
 
         // A player without the returning flag goes straight into Go with no boost selected.
-        if (ObscuredPrefs.HasKey("RETURNINGPLAYER"))
-        {
-        }
-        else
+        if (!ObscuredPrefs.HasKey("RETURNINGPLAYER"))
         {
             Go();
         }
