@@ -54,10 +54,10 @@ public class LuckyChest : MonoBehaviour
 
 		// The chest object is found by name, so the scene needs objects named "Chest1" to "Chest3"
 		// to match chestPick. If chestPick is 0, no "Chest0" is found and the lookup throws.
-		GameObject ImageChest = GameObject.Find ("Chest" + chestPick).gameObject;
-		ImageChest.GetComponent<Image> ().enabled = false;
+		GameObject pickedChest = GameObject.Find ("Chest" + chestPick).gameObject;
+		pickedChest.GetComponent<Image> ().enabled = false;
 		// The first child holds the opened look. BtnReset hides it again.
-		ImageChest.transform.GetChild (0).gameObject.SetActive (true);
+		pickedChest.transform.GetChild (0).gameObject.SetActive (true);
 		transform.Find ("BtnOpenChest").gameObject.SetActive (false);
 		chestOpened = true;
 
@@ -85,7 +85,7 @@ public class LuckyChest : MonoBehaviour
 						if(!string.IsNullOrEmpty(luckyChestResult.data.image)){
 							Event = "Successful";
 
-							string url = luckyChestResult.data.image as string;
+							string url = luckyChestResult.data.image;
 							if(!string.IsNullOrEmpty (url)){
 							StartCoroutine(LoadImage(url, (texture2d) =>{
 
@@ -166,14 +166,13 @@ public class LuckyChest : MonoBehaviour
 	public void BtnReset()
 	{
 		//reset chest
-		GameObject chest = transform.Find ("Chest").GetChild(0).gameObject;
-		// The loop variable hides the chestPick field. It walks every chest under the "Chest"
-		// container.
-		foreach (Transform chestPick in chest.transform) //find all chest child
+		GameObject chestStrip = transform.Find ("Chest").GetChild(0).gameObject;
+		// The loop walks every chest under the "Chest" container.
+		foreach (Transform chest in chestStrip.transform) //find all chest child
 		{
 
-			chestPick.GetComponent<Image> ().enabled = true;
-			chestPick.transform.GetChild (0).gameObject.SetActive (false);
+			chest.GetComponent<Image> ().enabled = true;
+			chest.transform.GetChild (0).gameObject.SetActive (false);
 		}
 
 		//back back button
