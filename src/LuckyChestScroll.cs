@@ -32,7 +32,7 @@ public class LuckyChestScroll : MonoBehaviour, IDragHandler, IEndDragHandler {
 	private float minPosX;
 	private float chestMoveTo;
 	private bool isMoving = false;
-	private LuckyChest btnOpenChest;
+	private LuckyChest luckyChest;
 
 	private DraggedDirection swipe;
 
@@ -45,9 +45,9 @@ public class LuckyChestScroll : MonoBehaviour, IDragHandler, IEndDragHandler {
 		minPosX = -510;
 		maxPosX = 510;
 
-		btnOpenChest = FindObjectOfType<LuckyChest> ();
+		luckyChest = FindObjectOfType<LuckyChest> ();
 
-		btnOpenChest.chestPick = chestPick;
+		luckyChest.chestPick = chestPick;
 
 	}
 	
@@ -70,7 +70,7 @@ public class LuckyChestScroll : MonoBehaviour, IDragHandler, IEndDragHandler {
 					chestPick = nextChest;
 					// chestPick is only handed to LuckyChest once the move ends, so an open during
 					// the move cannot target the wrong chest.
-					btnOpenChest.chestPick = chestPick;
+					luckyChest.chestPick = chestPick;
 					ButtonOpen.GetComponent<Button>().enabled = true;
 				}
 
@@ -84,7 +84,7 @@ public class LuckyChestScroll : MonoBehaviour, IDragHandler, IEndDragHandler {
 				} else {
 					isMoving = false;
 					chestPick = nextChest;
-					btnOpenChest.chestPick = chestPick;
+					luckyChest.chestPick = chestPick;
 					ButtonOpen.GetComponent<Button>().enabled = true;
 				}
 			}
