@@ -369,8 +369,6 @@ public class LuckySpinManager : PanelManager {
 		Loading( true );
 		HideError();
 
-		string finalresponse = string.Empty;
-
         string url = data.APILink;
 		UnirxConnection.getInstance().callPostConnection( url, debugName, form, ( resultResponse ) => {
 
@@ -408,7 +406,7 @@ public class LuckySpinManager : PanelManager {
 
 		ObscuredPrefs.SetInt( "USERID", user_id );
 		ObscuredPrefs.SetString( "DISPLAYNAME", display_name );
-		if (!name_updated.ToLowerInvariant ().Equals ("n".ToString ().ToLowerInvariant ())) {
+		if (!name_updated.ToLowerInvariant ().Equals ("n".ToLowerInvariant ())) {
 			ObscuredPrefs.SetBool ("NAMEUPDATED", true);
 		}
 		ObscuredPrefs.SetInt( "FREECREDITSCLAIMED", credits_claimed );
@@ -495,8 +493,8 @@ public class LuckySpinManager : PanelManager {
 	/// </summary>
 	protected virtual IEnumerator UpdateCredits () {
 
-		int diff = ObscuredPrefs.GetInt ("premium_leagueofstrikers",0);
-		ObscuredPrefs.SetInt ("premium_leagueofstrikers",diff);
+		int credits = ObscuredPrefs.GetInt ("premium_leagueofstrikers",0);
+		ObscuredPrefs.SetInt ("premium_leagueofstrikers",credits);
 		float timeOut = Time.realtimeSinceStartup + 0.5f;
 		while (Time.realtimeSinceStartup < timeOut) {
 			//waiting
