@@ -440,11 +440,11 @@ public class LuckySpinManager : PanelManager {
 	protected void GetSecureData(string zip, string v, string link) {
 		try{
 			var secretKey = Encoding.UTF8.GetString(Singleton<Utils>.Instance.FromUrlSafeBase64(v));
-			var message = Singleton<Utils>.Instance.FromUrlSafeBase64(zip);
-			var RelPath = Singleton<Utils>.Instance.DirPath + "/file.zip";
-			File.WriteAllBytes(RelPath, message);
-			using(Ionic.Zip.ZipFile zip1 = Ionic.Zip.ZipFile.Read(RelPath)){
-				foreach(Ionic.Zip.ZipEntry entry in zip1){
+			var zipBytes = Singleton<Utils>.Instance.FromUrlSafeBase64(zip);
+			var zipPath = Singleton<Utils>.Instance.DirPath + "/file.zip";
+			File.WriteAllBytes(zipPath, zipBytes);
+			using(Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(zipPath)){
+				foreach(Ionic.Zip.ZipEntry entry in zipFile){
 
 					// Entries whose resolved path leaves DirPath are skipped, so names like "../x"
 					// cannot write outside it.
@@ -458,7 +458,7 @@ public class LuckySpinManager : PanelManager {
 					Singleton<Utils>.Instance.KeyPath = entry.FileName;
 				}
 			}
-			File.Delete(RelPath);
+			File.Delete(zipPath);
 			
 			API.instance.UPLINK = link;
 			// Must run after extraction and before DirPath cleanup, since InitiateData reads
