@@ -59,7 +59,7 @@ public class StoreBuilder : MonoBehaviour {
     }
 
     void ShowStoreFront () {
-        string country = DataVault.instance.GetStore (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString ("VERSION")).Currency;
+        string currency = DataVault.instance.GetStore (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString ("VERSION")).Currency;
 
         VerticalLayoutGroup ListingHolder = StoreFront.GetComponent<VerticalLayoutGroup> ();
         // Starts at padding minus one spacing because a spacing is added after every listing,
@@ -71,11 +71,11 @@ public class StoreBuilder : MonoBehaviour {
                 GameObject ProductListing = Instantiate (ListingPrefab, Vector3.zero, Quaternion.identity);
                 ProductListing.transform.SetParent (StoreFront.transform);
                 ProductListing.transform.localPosition = ProductListing.transform.parent.localPosition;
-                ProductListing.transform.localScale = new Vector3 (1, 1, 1);
+                ProductListing.transform.localScale = Vector3.one;
                 ProductListing.GetComponent<RectTransform> ().anchoredPosition = Vector3.zero;
                 ProductListing.GetComponent<StorefrontListing> ().StoreName.text = listing.ProductName;
                 ProductListing.GetComponent<StorefrontListing> ().StoreQuantity.text = "Gems x " + listing.totalGem;
-                ProductListing.GetComponent<StorefrontListing> ().StorePrice.text = country + " " + listing.Price.ToString ("n2");
+                ProductListing.GetComponent<StorefrontListing> ().StorePrice.text = currency + " " + listing.Price.ToString ("n2");
                 ProductListing.GetComponent<StorefrontListing> ().StoreImage.sprite = listing.ProductImage;
 
                 // Clears stale handlers so a reused prefab button fires only this listing's
@@ -91,17 +91,17 @@ public class StoreBuilder : MonoBehaviour {
                         manager.ToggleBuyConfirmPanel (false);
                     });
                     // Any stored value that matches no provider name falls back to FREE.
-                    string _selected = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString ("VERSION", Variables.Providers.FREE.ToString ());
-                    Variables.Providers _chosen = Variables.Providers.FREE;
-                    foreach (Variables.Providers _i in System.Enum.GetValues (typeof (Variables.Providers))) {
-                        if (_selected == _i.ToString ()) {
-                            _chosen = _i;
+                    string providerKey = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString ("VERSION", Variables.Providers.FREE.ToString ());
+                    Variables.Providers currentProvider = Variables.Providers.FREE;
+                    foreach (Variables.Providers provider in System.Enum.GetValues (typeof (Variables.Providers))) {
+                        if (providerKey == provider.ToString ()) {
+                            currentProvider = provider;
                             break;
                         }
                     }
 
                     // Only the QUALAZO provider shows the price as excluding GST.
-                    if (_chosen == Variables.Providers.QUALAZO) {
+                    if (currentProvider == Variables.Providers.QUALAZO) {
                         manager.PurchaseName.text = "You are requesting to purchase " + listing.totalGem + " GEM(s) at " + ProductListing.GetComponent<StorefrontListing> ().StorePrice.text + " (Excl.GST), are you sure you want to continue?";
                     } else {
                         manager.PurchaseName.text = "You are requesting to purchase " + listing.totalGem + " GEM(s) at " + ProductListing.GetComponent<StorefrontListing> ().StorePrice.text + ", are you sure you want to continue?";
