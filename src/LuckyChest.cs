@@ -75,7 +75,7 @@ public class LuckyChest : MonoBehaviour
 				if (jsonString != String.Empty)
 				{
 
-					string Event = string.Empty;
+					string outcome = string.Empty;
 
 					LuckyChestResult luckyChestResult = JsonReader.Deserialize<LuckyChestResult>(jsonString);
 					switch(luckyChestResult.status){
@@ -83,7 +83,7 @@ public class LuckyChest : MonoBehaviour
 						// This reads data.image, so it throws if data is null. The picture loads
 						// on its own coroutine and may show after the rest of the result.
 						if(!string.IsNullOrEmpty(luckyChestResult.data.image)){
-							Event = "Successful";
+							outcome = "Successful";
 
 							string url = luckyChestResult.data.image;
 							if(!string.IsNullOrEmpty (url)){
@@ -123,26 +123,26 @@ public class LuckyChest : MonoBehaviour
 					// Only 310 opens the error dialog. 320 and 330 are logged as failures and show
 					// nothing.
 					case "310":
-						Event = "Failed";
+						outcome = "Failed";
 						errorDialog.SetActive(true);
 						Firebase.Analytics.FirebaseAnalytics.LogEvent("LuckyDraw", "Open", "Failed");
 						break;
 
 					case "320":
-						Event = "Failed";
+						outcome = "Failed";
 						//Sorry not enough resource
 						Firebase.Analytics.FirebaseAnalytics.LogEvent("LuckyDraw", "Open", "Failed");
 						break;
 
 					case "330":
-						Event = "Failed";
+						outcome = "Failed";
 						Firebase.Analytics.FirebaseAnalytics.LogEvent("LuckyDraw", "Open", "Failed");
 						break;
 
 					}
 
-					// For any status not listed, Event stays empty and is still sent.
-					AppsFlyer.trackEvent("af_openLuckySpin", Event);
+					// For any status not listed, outcome stays empty and is still sent.
+					AppsFlyer.trackEvent("af_openLuckySpin", outcome);
 				}
 
 			}));
