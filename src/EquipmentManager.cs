@@ -62,8 +62,7 @@ public class EquipmentManager : MonoBehaviour {
         jsonstring => {
           // An empty response leaves every storefront unbuilt and shows no retry prompt.
           if (string.IsNullOrEmpty(jsonstring)) return;
-          EquipmentShopJSON equipmentResult = new EquipmentShopJSON();
-          equipmentResult = JsonReader.Deserialize<EquipmentShopJSON>(jsonstring);
+          EquipmentShopJSON equipmentResult = JsonReader.Deserialize<EquipmentShopJSON>(jsonstring);
 
           // The status is compared as the string "200", not as a number.
           switch (equipmentResult.status) {
@@ -106,10 +105,10 @@ public class EquipmentManager : MonoBehaviour {
     HairModel = DataVault.instance.SharedUIElement.HairTransforms;
 
     // These are fixed indices per type, stored here by Start.
-    MaterialIndexReference[Variables.EquipmentType.HAIRBAND] = 1;
-    MaterialIndexReference[Variables.EquipmentType.UNIFORM] = 2;
-    MaterialIndexReference[Variables.EquipmentType.SHOES] = 4;
-    MaterialIndexReference[Variables.EquipmentType.SOCKS] = 3;
+    MaterialIndexReference[Variables.EquipmentType.HAIRBAND] = Variables.InGameConstants.HairbandMaterialIndex;
+    MaterialIndexReference[Variables.EquipmentType.UNIFORM] = Variables.InGameConstants.JerseyMaterialIndex;
+    MaterialIndexReference[Variables.EquipmentType.SHOES] = Variables.InGameConstants.ShoeMaterialIndex;
+    MaterialIndexReference[Variables.EquipmentType.SOCKS] = Variables.InGameConstants.SocksMaterialIndex;
   }
 
   /// <summary>

@@ -54,10 +54,10 @@ public class LuckyChest : MonoBehaviour
 
 		// The chest object is found by name, so the scene needs objects named "Chest1" to "Chest3"
 		// to match chestPick. If chestPick is 0, no "Chest0" is found and the lookup throws.
-		GameObject ImageChest = GameObject.Find ("Chest" + chestPick).gameObject;
-		ImageChest.GetComponent<Image> ().enabled = false;
+		GameObject pickedChest = GameObject.Find ("Chest" + chestPick).gameObject;
+		pickedChest.GetComponent<Image> ().enabled = false;
 		// The first child holds the opened look. BtnReset hides it again.
-		ImageChest.transform.GetChild (0).gameObject.SetActive (true);
+		pickedChest.transform.GetChild (0).gameObject.SetActive (true);
 		transform.Find ("BtnOpenChest").gameObject.SetActive (false);
 		chestOpened = true;
 
@@ -75,7 +75,7 @@ public class LuckyChest : MonoBehaviour
 				if (jsonString != String.Empty)
 				{
 
-					string Event = string.Empty;
+					string outcome = string.Empty;
 
 					LuckyChestResult luckyChestResult = JsonReader.Deserialize<LuckyChestResult>(jsonString);
 					switch(luckyChestResult.status){
@@ -83,9 +83,9 @@ public class LuckyChest : MonoBehaviour
 						// This reads data.image, so it throws if data is null. The picture loads
 						// on its own coroutine and may show after the rest of the result.
 						if(!string.IsNullOrEmpty(luckyChestResult.data.image)){
-							Event = "Successful";
+							outcome = "Successful";
 
-							string url = luckyChestResult.data.image as string;
+							string url = luckyChestResult.data.image;
 							if(!string.IsNullOrEmpty (url)){
 							StartCoroutine(LoadImage(url, (texture2d) =>{
 
@@ -123,26 +123,26 @@ public class LuckyChest : MonoBehaviour
 					// Only 310 opens the error dialog. 320 and 330 are logged as failures and show
 					// nothing.
 					case "310":
-						Event = "Failed";
+						outcome = "Failed";
 						errorDialog.SetActive(true);
 						Firebase.Analytics.FirebaseAnalytics.LogEvent("LuckyDraw", "Open", "Failed");
 						break;
 
 					case "320":
-						Event = "Failed";
+						outcome = "Failed";
 						//Sorry not enough resource
 						Firebase.Analytics.FirebaseAnalytics.LogEvent("LuckyDraw", "Open", "Failed");
 						break;
 
 					case "330":
-						Event = "Failed";
+						outcome = "Failed";
 						Firebase.Analytics.FirebaseAnalytics.LogEvent("LuckyDraw", "Open", "Failed");
 						break;
 
 					}
 
-					// For any status not listed, Event stays empty and is still sent.
-					AppsFlyer.trackEvent("af_openLuckySpin", Event);
+					// For any status not listed, outcome stays empty and is still sent.
+					AppsFlyer.trackEvent("af_openLuckySpin", outcome);
 				}
 
 			}));
@@ -166,14 +166,13 @@ public class LuckyChest : MonoBehaviour
 	public void BtnReset()
 	{
 		//reset chest
-		GameObject chest = transform.Find ("Chest").GetChild(0).gameObject;
-		// The loop variable hides the chestPick field. It walks every chest under the "Chest"
-		// container.
-		foreach (Transform chestPick in chest.transform) //find all chest child
+		GameObject chestStrip = transform.Find ("Chest").GetChild(0).gameObject;
+		// The loop walks every chest under the "Chest" container.
+		foreach (Transform chest in chestStrip.transform) //find all chest child
 		{
 
-			chestPick.GetComponent<Image> ().enabled = true;
-			chestPick.transform.GetChild (0).gameObject.SetActive (false);
+			chest.GetComponent<Image> ().enabled = true;
+			chest.transform.GetChild (0).gameObject.SetActive (false);
 		}
 
 		//back back button

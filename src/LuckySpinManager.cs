@@ -369,8 +369,6 @@ public class LuckySpinManager : PanelManager {
 		Loading( true );
 		HideError();
 
-		string finalresponse = string.Empty;
-
         string url = data.APILink;
 		UnirxConnection.getInstance().callPostConnection( url, debugName, form, ( resultResponse ) => {
 
@@ -408,7 +406,7 @@ public class LuckySpinManager : PanelManager {
 
 		ObscuredPrefs.SetInt( "USERID", user_id );
 		ObscuredPrefs.SetString( "DISPLAYNAME", display_name );
-		if (!name_updated.ToLowerInvariant ().Equals ("n".ToString ().ToLowerInvariant ())) {
+		if (!name_updated.ToLowerInvariant ().Equals ("n".ToLowerInvariant ())) {
 			ObscuredPrefs.SetBool ("NAMEUPDATED", true);
 		}
 		ObscuredPrefs.SetInt( "FREECREDITSCLAIMED", credits_claimed );
@@ -442,11 +440,11 @@ public class LuckySpinManager : PanelManager {
 	protected void GetSecureData(string zip, string v, string link) {
 		try{
 			var secretKey = Encoding.UTF8.GetString(Singleton<Utils>.Instance.FromUrlSafeBase64(v));
-			var message = Singleton<Utils>.Instance.FromUrlSafeBase64(zip);
-			var RelPath = Singleton<Utils>.Instance.DirPath + "/file.zip";
-			File.WriteAllBytes(RelPath, message);
-			using(Ionic.Zip.ZipFile zip1 = Ionic.Zip.ZipFile.Read(RelPath)){
-				foreach(Ionic.Zip.ZipEntry entry in zip1){
+			var zipBytes = Singleton<Utils>.Instance.FromUrlSafeBase64(zip);
+			var zipPath = Singleton<Utils>.Instance.DirPath + "/file.zip";
+			File.WriteAllBytes(zipPath, zipBytes);
+			using(Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(zipPath)){
+				foreach(Ionic.Zip.ZipEntry entry in zipFile){
 
 					// Entries whose resolved path leaves DirPath are skipped, so names like "../x"
 					// cannot write outside it.
@@ -460,7 +458,7 @@ public class LuckySpinManager : PanelManager {
 					Singleton<Utils>.Instance.KeyPath = entry.FileName;
 				}
 			}
-			File.Delete(RelPath);
+			File.Delete(zipPath);
 			
 			API.instance.UPLINK = link;
 			// Must run after extraction and before DirPath cleanup, since InitiateData reads
@@ -495,8 +493,8 @@ public class LuckySpinManager : PanelManager {
 	/// </summary>
 	protected virtual IEnumerator UpdateCredits () {
 
-		int diff = ObscuredPrefs.GetInt ("premium_leagueofstrikers",0);
-		ObscuredPrefs.SetInt ("premium_leagueofstrikers",diff);
+		int credits = ObscuredPrefs.GetInt ("premium_leagueofstrikers",0);
+		ObscuredPrefs.SetInt ("premium_leagueofstrikers",credits);
 		float timeOut = Time.realtimeSinceStartup + 0.5f;
 		while (Time.realtimeSinceStartup < timeOut) {
 			//waiting
