@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System;
-using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>
 /// Spawns obstacle sets ahead of the player along z, reusing inactive pooled sets by type before
