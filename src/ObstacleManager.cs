@@ -168,9 +168,8 @@ public class ObstacleManager : MonoBehaviour
             if (toSpawn == null)
             {
                 // A type with no matching prefab gives a null prefab here.
-                GameObject temp = GameObject.Instantiate(GetObstaclePrefab(spawnType), Vector3.zero, Quaternion.identity) as GameObject;
-                temp.transform.parent = this.gameObject.transform;
-                toSpawn = temp;
+                toSpawn = GameObject.Instantiate(GetObstaclePrefab(spawnType), Vector3.zero, Quaternion.identity);
+                toSpawn.transform.parent = this.gameObject.transform;
                 ObstaclePool.Add(toSpawn.GetComponent<ObstacleSet>());
             }
 
