@@ -91,9 +91,8 @@ public class PowerUpManager : MonoBehaviour
 
         if (toSpawn == null)
         {
-            GameObject temp = GameObject.Instantiate(GetPowerUpPrefab(DropTable[ROLL]), Vector3.up, Quaternion.identity) as GameObject;
-            temp.transform.parent = this.gameObject.transform;
-            toSpawn = temp;
+            toSpawn = GameObject.Instantiate(GetPowerUpPrefab(DropTable[ROLL]), Vector3.up, Quaternion.identity);
+            toSpawn.transform.parent = this.gameObject.transform;
             PowerUpPool.Add(toSpawn);
         }
 
