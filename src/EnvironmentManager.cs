@@ -125,10 +125,8 @@ public class EnvironmentManager : MonoBehaviour
         }
         if (toSpawn == null)
         {
-            var spawning = Instantiate(TreePrefab, Vector3.zero,
-                                       Quaternion.identity);
-            spawning.transform.parent = this.gameObject.transform;
-            toSpawn = spawning;
+            toSpawn = Instantiate(TreePrefab, Vector3.zero, Quaternion.identity);
+            toSpawn.transform.parent = this.gameObject.transform;
             TreePool.Add(toSpawn);
         }
 
