@@ -117,19 +117,19 @@ public class ObstacleManager : MonoBehaviour
         {
             endLevel = true;
             toSpawn = GameObject.Instantiate(Tunnel, Vector3.zero, Quaternion.identity);
-            ObscuredVector3 temp = Vector3.zero;
-            temp.z = spawnPosition;
-            toSpawn.transform.position = temp;
+            ObscuredVector3 tunnelPosition = Vector3.zero;
+            tunnelPosition.z = spawnPosition;
+            toSpawn.transform.position = tunnelPosition;
 
             // Environment and power-ups are cut 100 units before the tunnel, so the tunnel
             // approach stays clear.
-            FindObjectOfType<EnvironmentManager>().EndLevel(temp.z - 100);
-            FindObjectOfType<PowerUpManager>().EndLevel(temp.z - 100);
+            FindObjectOfType<EnvironmentManager>().EndLevel(tunnelPosition.z - 100);
+            FindObjectOfType<PowerUpManager>().EndLevel(tunnelPosition.z - 100);
 
             foreach(Transform obstacle in this.transform)
             {
                 // Obstacles past that cutoff are hidden; they stay in the pool.
-                if (obstacle.position.z > temp.z - 100)
+                if (obstacle.position.z > tunnelPosition.z - 100)
                 {
                     obstacle.gameObject.SetActive(false);
                 }
