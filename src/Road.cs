@@ -9,8 +9,8 @@ public class Road : MonoBehaviour
 
     private void Start()
     {
-        GameObject rp = (GameObject)Instantiate(RoadPrefab, this.transform.position, Quaternion.identity);
-        rp.transform.parent = this.transform;
-        rp.transform.localPosition += Vector3.back * 200f;
+        GameObject road = Instantiate(RoadPrefab, this.transform.position, Quaternion.identity);
+        road.transform.parent = this.transform;
+        road.transform.localPosition += Vector3.back * 200f;
     }
 }
