@@ -52,8 +52,7 @@ public class EnemyAI : MonoBehaviour
                 break;
             case EnemyState.TRACKING:
                 direction = trackTarget.position - transform.position;
-                AttachedRigidbody.transform
-                    .transform.rotation = Quaternion.LookRotation(direction);
+                AttachedRigidbody.transform.rotation = Quaternion.LookRotation(direction);
                 // Speed stays 80 whatever the distance, since the direction is normalized.
                 AttachedRigidbody.velocity = direction.normalized * 80;
                 if (Vector3.Distance(trackTarget.position, transform.position)
