@@ -76,8 +76,7 @@ public class EnvironmentManager : MonoBehaviour
         API.SendLog(63, "EnvironmentManager.cs");
 
         // Tree placement starts at startPoint along z and moves forward with each spawn.
-        spawnPoint = (CodeStage.AntiCheat.ObscuredTypes.ObscuredVector3)
-            (Vector3.forward * (float)startPoint);
+        spawnPoint = Vector3.forward * startPoint;
         CURRENTLEVEL = 0;
         RenderSettings.skybox = LevelAssetsList[CURRENTLEVEL].Skybox;
         var terrain = Instantiate(LevelAssetsList[CURRENTLEVEL]
@@ -97,7 +96,7 @@ public class EnvironmentManager : MonoBehaviour
     {
         foreach (Transform child in transform)
         {
-            if (child.position.z > (float)endposition
+            if (child.position.z > endposition
                 && child.gameObject.GetComponent<EnvironmentObject>() !=
                 null)
             {
@@ -134,27 +133,20 @@ public class EnvironmentManager : MonoBehaviour
         {
             // Left trees land at -Offset plus or minus RandomOffset; with 30 and 5 that is x
             // between -35 and -25.
-            spawnPoint.x = Random
-                               .Range(-((float)LevelAssetsList[CURRENTLEVEL]
-                                   .RandomOffset),
-                                      ((float)LevelAssetsList[CURRENTLEVEL]
-                                          .RandomOffset))
-                           - (float)LevelAssetsList[CURRENTLEVEL].Offset;
+            spawnPoint.x = Random.Range(-LevelAssetsList[CURRENTLEVEL].RandomOffset,
+                                        LevelAssetsList[CURRENTLEVEL].RandomOffset)
+                           - LevelAssetsList[CURRENTLEVEL].Offset;
         }
         else
         {
-            spawnPoint.x = Random
-                               .Range(-((float)LevelAssetsList[CURRENTLEVEL]
-                                    .RandomOffset),
-                                      ((float)LevelAssetsList[CURRENTLEVEL]
-                                          .RandomOffset))
-                           + (float)LevelAssetsList[CURRENTLEVEL].Offset;
+            spawnPoint.x = Random.Range(-LevelAssetsList[CURRENTLEVEL].RandomOffset,
+                                        LevelAssetsList[CURRENTLEVEL].RandomOffset)
+                           + LevelAssetsList[CURRENTLEVEL].Offset;
         }
 
         // z only grows, so each call places a tree further along than the last.
-        spawnPoint.z += Random
-            .Range((float)LevelAssetsList[CURRENTLEVEL].randomTreeGap.minValue,
-                   (float)LevelAssetsList[CURRENTLEVEL].randomTreeGap.maxValue);
+        spawnPoint.z += Random.Range(LevelAssetsList[CURRENTLEVEL].randomTreeGap.minValue,
+                                     LevelAssetsList[CURRENTLEVEL].randomTreeGap.maxValue);
         toSpawn.transform.position = spawnPoint;
     }
 }
