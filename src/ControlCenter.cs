@@ -122,10 +122,10 @@ public class ControlCenter : MonoBehaviour {
 
     private void SetupPlayer() {
         print("Applying hair!");
-        foreach(GameObject object_to_tweak in HairRenderers) {
+        foreach(GameObject hairObject in HairRenderers) {
             // A hair object is shown only when its own texture is the applied hairband texture, so
             // exactly the chosen style stays visible.
-            object_to_tweak.SetActive(object_to_tweak.GetComponent<SkinnedMeshRenderer>().material.mainTexture.Equals(DataVault.instance.AppliedTexture[Variables.EquipmentType.HAIRBAND]));
+            hairObject.SetActive(hairObject.GetComponent<SkinnedMeshRenderer>().material.mainTexture.Equals(DataVault.instance.AppliedTexture[Variables.EquipmentType.HAIRBAND]));
         }
 
         print("Done! Applying outfit!");
@@ -180,7 +180,7 @@ public class ControlCenter : MonoBehaviour {
             // Maps run progress onto the indicator bar: 0 puts it at the bottom edge (-0.5 of
             // height), levelLimit at the top. With levelLimit 5000 and 2500 travelled on a
             // 400-high bar, y = 0.5*400 - 200 = 0. A levelLimit of 0 divides by zero.
-            distanceIndicatorPosition.y = ((float)distanceTravelled / (int)levelLimit) * DistanceIndicator.sizeDelta.y - 0.5f * DistanceIndicator.sizeDelta.y;
+            distanceIndicatorPosition.y = (distanceTravelled / (int)levelLimit) * DistanceIndicator.sizeDelta.y - 0.5f * DistanceIndicator.sizeDelta.y;
             PlayerCurrentDistanceIndicator.localPosition = distanceIndicatorPosition;
             // Time is frozen at start (Awake) and on pause or revive, so no score or movement
             // happens until timeScale is set back to 1.
