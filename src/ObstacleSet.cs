@@ -29,14 +29,14 @@ public class ObstacleSet : MonoBehaviour
         {
             foreach (Transform container in this.CoinContainers)
             {
-                foreach (Transform trnsfrm in container)
+                foreach (Transform coin in container)
                 {
-                    points.Add(trnsfrm.gameObject);
+                    points.Add(coin.gameObject);
 
                     // Each coin child must have a CoinTrigger, or this throws.
-                    if (trnsfrm.GetComponent<CoinTrigger>().scoreBonus != null)
+                    if (coin.GetComponent<CoinTrigger>().scoreBonus != null)
                     {
-                        owner.BonusParticles.Add(trnsfrm.GetComponent<CoinTrigger>().scoreBonus);
+                        owner.BonusParticles.Add(coin.GetComponent<CoinTrigger>().scoreBonus);
                     }
                 }
             }
