@@ -12,10 +12,10 @@ public class TrafficCone : ObstacleSet
 
     protected override void ExtendedStart()
     {
-        foreach (Rigidbody bod in this.transform.GetComponentsInChildren<Rigidbody>())
+        foreach (Rigidbody body in this.transform.GetComponentsInChildren<Rigidbody>())
         {
-            ConeInitialPositions[bod.transform] = bod.transform.localPosition;
-            ConeInitialRotations[bod.transform] = bod.transform.localRotation;
+            ConeInitialPositions[body.transform] = body.transform.localPosition;
+            ConeInitialRotations[body.transform] = body.transform.localRotation;
         }
     }
 
