@@ -8,7 +8,7 @@ public class AnimationRandomizer : MonoBehaviour
     public void SelectRandomAnimation()
     {
         // Integer Random.Range excludes the upper bound, so selection is 1, 2 or 3.
-        int a = Random.Range(1, 4);
-        base.gameObject.GetComponent<Animator>().SetInteger("selection", a);
+        int selection = Random.Range(1, 4);
+        gameObject.GetComponent<Animator>().SetInteger("selection", selection);
     }
 }
