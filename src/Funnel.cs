@@ -56,11 +56,11 @@ public class Funnel : ObstacleSet
                     {
                         // Past the listed levels, each enemy picks independently, so enemies in
                         // one set can differ.
-                        int spawn = UnityEngine.Random.Range(0, randomUniforms.Count);
-                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[0].mainTexture = randomUniforms[spawn].GetTexture(0);
-                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[1].mainTexture = randomUniforms[spawn].GetTexture(1);
-                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[2].mainTexture = randomUniforms[spawn].GetTexture(2);
-                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[3].mainTexture = randomUniforms[spawn].GetTexture(3);
+                        int uniformIndex = UnityEngine.Random.Range(0, randomUniforms.Count);
+                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[0].mainTexture = randomUniforms[uniformIndex].GetTexture(0);
+                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[1].mainTexture = randomUniforms[uniformIndex].GetTexture(1);
+                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[2].mainTexture = randomUniforms[uniformIndex].GetTexture(2);
+                        anim.GetComponentInChildren<SkinnedMeshRenderer>().materials[3].mainTexture = randomUniforms[uniformIndex].GetTexture(3);
                     }
                 }
 
@@ -74,8 +74,8 @@ public class Funnel : ObstacleSet
                     }
                     else
                     {
-                        int spawn = UnityEngine.Random.Range(0, randomAnimators.Count);
-                        anim.runtimeAnimatorController = randomAnimators[spawn];
+                        int animatorIndex = UnityEngine.Random.Range(0, randomAnimators.Count);
+                        anim.runtimeAnimatorController = randomAnimators[animatorIndex];
                     }
                 }
 
