@@ -14,7 +14,7 @@ public class Goal : MonoBehaviour
 
     bool follow;
 
-    Vector3 Velocity;
+    Vector3 velocity;
 
     public void DoScoringAnimation() {
         // Unparents and turns physics back on first, otherwise the forces below would be ignored
@@ -36,10 +36,10 @@ public class Goal : MonoBehaviour
             Camera.main.transform.position = Vector3.SmoothDamp(
                 Camera.main.transform.position, 
                 Football.position + Offset * 2.5f, 
-                ref Velocity, 0.25f);
+                ref velocity, 0.25f);
             // Scoring triggers once the ball is within one unit of the goal's z; follow is cleared
             // so the UI, fireworks and sound fire only once.
-            if (Football.transform.position.z > GoalTransform.position.z - 1) {
+            if (Football.position.z > GoalTransform.position.z - 1) {
                 GoalUI.SetActive(true);
                 Fireworks.SetActive(true);
                 SFXManager.instance.PlaySound(Variables.SoundEffects.GOALSCORE);
