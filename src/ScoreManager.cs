@@ -262,9 +262,9 @@ public class ScoreManager : MonoBehaviour
         }
         foreach (var HiScoreUIText in HiScoreUITextReference)
         {
-            Color temp = HiScoreUIText.color;
-            temp.a = toggle;
-            HiScoreUIText.color = temp;
+            Color color = HiScoreUIText.color;
+            color.a = toggle;
+            HiScoreUIText.color = color;
             try
             {
                 // Labels without a Shadow component throw here and are skipped silently.
@@ -279,9 +279,9 @@ public class ScoreManager : MonoBehaviour
 
         foreach (var HiScoreText in HiScoreTextReference)
         {
-            Color temp = HiScoreText.color;
-            temp.a = toggle;
-            HiScoreText.color = temp;
+            Color color = HiScoreText.color;
+            color.a = toggle;
+            HiScoreText.color = color;
         }
 
     }
