@@ -240,9 +240,9 @@ public class ScoreManager : MonoBehaviour
             scoreText.text = currentScore.text;
         }
 
-        foreach (var HiScoreText in HiScoreTextReference)
+        foreach (var hiScoreText in HiScoreTextReference)
         {
-            HiScoreText.text = ObscuredPrefs.GetString("HIGHSCORE", "0");
+            hiScoreText.text = ObscuredPrefs.GetString("HIGHSCORE", "0");
         }
         CheckAccountStatusAndDisplayHiScore();
     }
@@ -260,15 +260,15 @@ public class ScoreManager : MonoBehaviour
         {
             toggle = 0;
         }
-        foreach (var HiScoreUIText in HiScoreUITextReference)
+        foreach (var hiScoreUIText in HiScoreUITextReference)
         {
-            Color color = HiScoreUIText.color;
+            Color color = hiScoreUIText.color;
             color.a = toggle;
-            HiScoreUIText.color = color;
+            hiScoreUIText.color = color;
             try
             {
                 // Labels without a Shadow component throw here and are skipped silently.
-                HiScoreUIText.gameObject.GetComponent<Shadow>().enabled = toggle == 0 ? false : true;
+                hiScoreUIText.gameObject.GetComponent<Shadow>().enabled = toggle == 0 ? false : true;
             }
             catch
             {
@@ -277,11 +277,11 @@ public class ScoreManager : MonoBehaviour
 
         }
 
-        foreach (var HiScoreText in HiScoreTextReference)
+        foreach (var hiScoreText in HiScoreTextReference)
         {
-            Color color = HiScoreText.color;
+            Color color = hiScoreText.color;
             color.a = toggle;
-            HiScoreText.color = color;
+            hiScoreText.color = color;
         }
 
     }
