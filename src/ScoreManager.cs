@@ -31,7 +31,7 @@ public class ScoreManager : MonoBehaviour
     public bool IsBonus()
     {
         // Only the doubled multiplier set by ToggleScoreBonus counts as a bonus; 1 does not.
-        return multiplier > 1.5f ? true : false;
+        return multiplier > 1.5f;
     }
 
     void Start()
@@ -85,7 +85,7 @@ public class ScoreManager : MonoBehaviour
         ObscuredPrefs.SetInt("CURRENTSCORE", (int)_currentScore);
         //Record Score;
         ObscuredPrefs.SetString("LV" + (ObscuredPrefs.GetInt("LEVEL", 1) - 1), ((int)_currentScore).ToString());
-        ObscuredPrefs.SetInt("CURRENTPOINTS", (int)_currentPoints);
+        ObscuredPrefs.SetInt("CURRENTPOINTS", _currentPoints);
         ObscuredPrefs.Save();
         return true;
 
@@ -268,7 +268,7 @@ public class ScoreManager : MonoBehaviour
             try
             {
                 // Labels without a Shadow component throw here and are skipped silently.
-                hiScoreUIText.gameObject.GetComponent<Shadow>().enabled = toggle == 0 ? false : true;
+                hiScoreUIText.gameObject.GetComponent<Shadow>().enabled = toggle != 0;
             }
             catch
             {
