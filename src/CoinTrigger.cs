@@ -20,8 +20,8 @@ public class CoinTrigger : MonoBehaviour
         scoreManagerReference = FindObjectOfType<ScoreManager>();
         Vector3 shadowPos = transform.position;
         shadowPos.y = 0f;
-        var CoinShadow = Instantiate(CoinShadowPrefab, shadowPos, Quaternion.identity);
-        CoinShadow.transform.SetParent(this.transform);
+        var coinShadow = Instantiate(CoinShadowPrefab, shadowPos, Quaternion.identity);
+        coinShadow.transform.SetParent(this.transform);
     }
 	
 	void FixedUpdate ()
