@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class LevelManager : MonoBehaviour
 {
-    ObscuredInt CurrentStage;
+    ObscuredInt currentStageIndex;
 
     public List<Stage> Stages;
 
@@ -20,28 +20,28 @@ public class LevelManager : MonoBehaviour
          
         // The stored stage is used as an index unchecked; a value at or past Stages.Count throws
         // here.
-        CurrentStage = ObscuredPrefs.GetInt("STAGE", 0);
-        SetupCurrentStage(Stages[CurrentStage]);
+        currentStageIndex = ObscuredPrefs.GetInt("STAGE", 0);
+        SetupCurrentStage(Stages[currentStageIndex]);
     }
 
     public void SetupNextStage() {
 
         // Stays on the last stage instead of wrapping, so repeated calls at the end reapply the
         // final stage.
-        if (CurrentStage + 1 < Stages.Count) CurrentStage++;
-        SetupCurrentStage(Stages[CurrentStage]);
+        if (currentStageIndex + 1 < Stages.Count) currentStageIndex++;
+        SetupCurrentStage(Stages[currentStageIndex]);
 
     }
 
     public void SetupCurrentStage(Stage currentStage) {
         API.SendLog(43, "LevelManager.cs");
         // Persists the index before applying settings, so a restart resumes this stage.
-        ObscuredPrefs.SetInt("STAGE", CurrentStage);
+        ObscuredPrefs.SetInt("STAGE", currentStageIndex);
         ObscuredPrefs.Save();
 
         // Applies the stage to the power-up, obstacle, car and revive-cost components; each is
         // found by type and must exist in the scene.
-        if (CurrentStage < Stages.Count) {
+        if (currentStageIndex < Stages.Count) {
             
             PowerUpManager powerUpManager = FindObjectOfType<PowerUpManager>();
             powerUpManager.InitialSetup(currentStage.PowerUpGap, currentStage.PowerUpStartPosition, currentStage.PowerUpStartCount);
@@ -63,12 +63,12 @@ public class LevelManager : MonoBehaviour
     }
 
     public float GetThreshold() {
-        return Stages[CurrentStage].DistanceThreshold;
+        return Stages[currentStageIndex].DistanceThreshold;
     }
 
     public bool IsLastStage() {
         // True only when the current index is the last entry, e.g. index 4 of 5 stages.
-        if (CurrentStage + 1 == Stages.Count) {
+        if (currentStageIndex + 1 == Stages.Count) {
             return true;
         }
         return false;
