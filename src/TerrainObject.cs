@@ -49,15 +49,15 @@ public class TerrainObject : MonoBehaviour
         List<CombineInstance> combine = new List<CombineInstance>();
         List<Texture2D> textures = new List<Texture2D>();
 
-        int bonesCount = 0;
+        int subMeshCount = 0;
         foreach (SkinnedMeshRenderer smr in smrs)
         {
             // Sized by submesh count, but indexed once per renderer below, so it needs at least
             // one slot per renderer.
-            bonesCount += smr.sharedMesh.subMeshCount;
+            subMeshCount += smr.sharedMesh.subMeshCount;
         }
 
-        int[] vertexCounts = new int[bonesCount];
+        int[] vertexCounts = new int[subMeshCount];
         int bonesQty = 0;
         for (int i = 0; i < smrs.Length; i++)
         {
