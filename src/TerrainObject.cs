@@ -112,14 +112,14 @@ public class TerrainObject : MonoBehaviour
             poses.Add(bones[i].worldToLocalMatrix * transform.localToWorldMatrix);
         }
 
-        SkinnedMeshRenderer smr2 = gameObject.AddComponent<SkinnedMeshRenderer>();
-        smr2.sharedMesh = new Mesh();
-        smr2.sharedMesh.CombineMeshes(combine.ToArray(), true, true);
+        SkinnedMeshRenderer combinedRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();
+        combinedRenderer.sharedMesh = new Mesh();
+        combinedRenderer.sharedMesh.CombineMeshes(combine.ToArray(), true, true);
 
         Texture2D atlas = new Texture2D(128, 128);
         Rect[] rects = atlas.PackTextures(textures.ToArray(), 0);
 
-        Vector2[] oldUV = smr2.sharedMesh.uv;
+        Vector2[] oldUV = combinedRenderer.sharedMesh.uv;
         Vector2[] newUV = new Vector2[oldUV.Length];
 
         int k = 0;
@@ -140,13 +140,13 @@ public class TerrainObject : MonoBehaviour
         Material atlasMaterial = new Material(Shader.Find("Diffuse"));
         atlasMaterial.mainTexture = atlas;
 
-        smr2.sharedMesh.uv = newUV;
-        smr2.sharedMaterial = atlasMaterial;
+        combinedRenderer.sharedMesh.uv = newUV;
+        combinedRenderer.sharedMaterial = atlasMaterial;
 
-        smr2.bones = bones.ToArray();
-        smr2.sharedMesh.boneWeights = combinedBoneWeights.ToArray();
-        smr2.sharedMesh.bindposes = poses.ToArray();
+        combinedRenderer.bones = bones.ToArray();
+        combinedRenderer.sharedMesh.boneWeights = combinedBoneWeights.ToArray();
+        combinedRenderer.sharedMesh.bindposes = poses.ToArray();
         
-        smr2.sharedMesh.RecalculateBounds();
+        combinedRenderer.sharedMesh.RecalculateBounds();
     }
 }
