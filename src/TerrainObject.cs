@@ -5,13 +5,13 @@ using System;
 
 public class TerrainObject : MonoBehaviour
 {
-	private ObscuredVector3 tempVector;
+	private ObscuredVector3 recyclePosition;
     private System.Random randomizer = new System.Random();
 
     void Start()
     {
         // The starting position is cached so that only z changes when the piece is recycled.
-        tempVector = transform.position;
+        recyclePosition = transform.position;
 
         // Static batching fixes child geometry in place relative to the root, which is why only
         // the root transform is moved afterwards.
@@ -31,8 +31,8 @@ public class TerrainObject : MonoBehaviour
         // player.
         if (transform.position.z - Camera.main.transform.position.z < -650)
         {
-            tempVector.z = transform.position.z + 1458;
-            transform.position = tempVector;
+            recyclePosition.z = transform.position.z + 1458;
+            transform.position = recyclePosition;
         }
     }
 
