@@ -340,7 +340,7 @@ public class ControlCenter : MonoBehaviour {
 
             // Levels are capped at 15: after the 15th goal the run ends with the game-over path
             // instead of another reload.
-            if (ObscuredPrefs.GetInt("LEVEL", 1) <= 15) {
+            if (ObscuredPrefs.GetInt("LEVEL", 1) <= Variables.InGameConstants.FinalLevel) {
                 // Reloading the same scene starts the next level; activation is held until the
                 // goal UI animation reaches "Done" so the scene does not swap mid-animation.
                 AsyncOperation asyncOp = SceneManager.LoadSceneAsync(SceneManager.GetActiveScene().name);
