@@ -31,7 +31,7 @@ public class ScoreManager : MonoBehaviour
     public bool IsBonus()
     {
         // Only the doubled multiplier set by ToggleScoreBonus counts as a bonus; 1 does not.
-        return multiplier > 1.5f ? true : false;
+        return multiplier > 1.5f;
     }
 
     void Start()
@@ -85,7 +85,7 @@ public class ScoreManager : MonoBehaviour
         ObscuredPrefs.SetInt("CURRENTSCORE", (int)_currentScore);
         //Record Score;
         ObscuredPrefs.SetString("LV" + (ObscuredPrefs.GetInt("LEVEL", 1) - 1), ((int)_currentScore).ToString());
-        ObscuredPrefs.SetInt("CURRENTPOINTS", (int)_currentPoints);
+        ObscuredPrefs.SetInt("CURRENTPOINTS", _currentPoints);
         ObscuredPrefs.Save();
         return true;
 
@@ -240,9 +240,9 @@ public class ScoreManager : MonoBehaviour
             scoreText.text = currentScore.text;
         }
 
-        foreach (var HiScoreText in HiScoreTextReference)
+        foreach (var hiScoreText in HiScoreTextReference)
         {
-            HiScoreText.text = ObscuredPrefs.GetString("HIGHSCORE", "0");
+            hiScoreText.text = ObscuredPrefs.GetString("HIGHSCORE", "0");
         }
         CheckAccountStatusAndDisplayHiScore();
     }
@@ -260,15 +260,15 @@ public class ScoreManager : MonoBehaviour
         {
             toggle = 0;
         }
-        foreach (var HiScoreUIText in HiScoreUITextReference)
+        foreach (var hiScoreUIText in HiScoreUITextReference)
         {
-            Color temp = HiScoreUIText.color;
-            temp.a = toggle;
-            HiScoreUIText.color = temp;
+            Color color = hiScoreUIText.color;
+            color.a = toggle;
+            hiScoreUIText.color = color;
             try
             {
                 // Labels without a Shadow component throw here and are skipped silently.
-                HiScoreUIText.gameObject.GetComponent<Shadow>().enabled = toggle == 0 ? false : true;
+                hiScoreUIText.gameObject.GetComponent<Shadow>().enabled = toggle != 0;
             }
             catch
             {
@@ -277,11 +277,11 @@ public class ScoreManager : MonoBehaviour
 
         }
 
-        foreach (var HiScoreText in HiScoreTextReference)
+        foreach (var hiScoreText in HiScoreTextReference)
         {
-            Color temp = HiScoreText.color;
-            temp.a = toggle;
-            HiScoreText.color = temp;
+            Color color = hiScoreText.color;
+            color.a = toggle;
+            hiScoreText.color = color;
         }
 
     }

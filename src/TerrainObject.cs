@@ -5,13 +5,13 @@ using System;
 
 public class TerrainObject : MonoBehaviour
 {
-	private ObscuredVector3 tempVector;
+	private ObscuredVector3 recyclePosition;
     private System.Random randomizer = new System.Random();
 
     void Start()
     {
         // The starting position is cached so that only z changes when the piece is recycled.
-        tempVector = transform.position;
+        recyclePosition = transform.position;
 
         // Static batching fixes child geometry in place relative to the root, which is why only
         // the root transform is moved afterwards.
@@ -31,8 +31,8 @@ public class TerrainObject : MonoBehaviour
         // player.
         if (transform.position.z - Camera.main.transform.position.z < -650)
         {
-            tempVector.z = transform.position.z + 1458;
-            transform.position = tempVector;
+            recyclePosition.z = transform.position.z + 1458;
+            transform.position = recyclePosition;
         }
     }
 
@@ -49,15 +49,15 @@ public class TerrainObject : MonoBehaviour
         List<CombineInstance> combine = new List<CombineInstance>();
         List<Texture2D> textures = new List<Texture2D>();
 
-        int bonesCount = 0;
+        int subMeshCount = 0;
         foreach (SkinnedMeshRenderer smr in smrs)
         {
             // Sized by submesh count, but indexed once per renderer below, so it needs at least
             // one slot per renderer.
-            bonesCount += smr.sharedMesh.subMeshCount;
+            subMeshCount += smr.sharedMesh.subMeshCount;
         }
 
-        int[] vertexCounts = new int[bonesCount];
+        int[] vertexCounts = new int[subMeshCount];
         int bonesQty = 0;
         for (int i = 0; i < smrs.Length; i++)
         {
@@ -112,14 +112,14 @@ public class TerrainObject : MonoBehaviour
             poses.Add(bones[i].worldToLocalMatrix * transform.localToWorldMatrix);
         }
 
-        SkinnedMeshRenderer smr2 = gameObject.AddComponent<SkinnedMeshRenderer>();
-        smr2.sharedMesh = new Mesh();
-        smr2.sharedMesh.CombineMeshes(combine.ToArray(), true, true);
+        SkinnedMeshRenderer combinedRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();
+        combinedRenderer.sharedMesh = new Mesh();
+        combinedRenderer.sharedMesh.CombineMeshes(combine.ToArray(), true, true);
 
         Texture2D atlas = new Texture2D(128, 128);
         Rect[] rects = atlas.PackTextures(textures.ToArray(), 0);
 
-        Vector2[] oldUV = smr2.sharedMesh.uv;
+        Vector2[] oldUV = combinedRenderer.sharedMesh.uv;
         Vector2[] newUV = new Vector2[oldUV.Length];
 
         int k = 0;
@@ -140,13 +140,13 @@ public class TerrainObject : MonoBehaviour
         Material atlasMaterial = new Material(Shader.Find("Diffuse"));
         atlasMaterial.mainTexture = atlas;
 
-        smr2.sharedMesh.uv = newUV;
-        smr2.sharedMaterial = atlasMaterial;
+        combinedRenderer.sharedMesh.uv = newUV;
+        combinedRenderer.sharedMaterial = atlasMaterial;
 
-        smr2.bones = bones.ToArray();
-        smr2.sharedMesh.boneWeights = combinedBoneWeights.ToArray();
-        smr2.sharedMesh.bindposes = poses.ToArray();
+        combinedRenderer.bones = bones.ToArray();
+        combinedRenderer.sharedMesh.boneWeights = combinedBoneWeights.ToArray();
+        combinedRenderer.sharedMesh.bindposes = poses.ToArray();
         
-        smr2.sharedMesh.RecalculateBounds();
+        combinedRenderer.sharedMesh.RecalculateBounds();
     }
 }
