@@ -288,10 +288,10 @@ public class SFXManager : MonoBehaviour
 
     private AudioClip GetBGM(Variables.BackgroundMusic bgm)
     {
-        foreach (BGMReference referencedsfx in bgmReferences)
+        foreach (BGMReference referencedbgm in bgmReferences)
         {
-            if (referencedsfx.BGM == bgm)
-                return referencedsfx.Clip;
+            if (referencedbgm.BGM == bgm)
+                return referencedbgm.Clip;
         }
 
         return ErrorClip;
