@@ -146,7 +146,7 @@ public class SFXManager : MonoBehaviour
         BGMLoop = true;
         // Scene index 3 gets game music and every other scene gets menu music. Only the clip
         // changes here, and playback waits for LoadBGM.
-        if (levelindex == 3)
+        if (levelindex == Variables.LevelNames.Game)
         {
             BGM.clip = GetBGM(Variables.BackgroundMusic.GAME);
         }

@@ -115,7 +115,7 @@ public class SharedUI : MonoBehaviour
         {
             // Build index 2 shows the 3D menu with the dressed player preview; 3 hides the 3D
             // background.
-            case 2:
+            case Variables.LevelNames.Menu:
                 PreviewCamera.gameObject.SetActive(true);
 
                 ToggleMenu3DBackground(true);
@@ -125,7 +125,7 @@ public class SharedUI : MonoBehaviour
                 SetupPlayerModel();
 
                 break;
-            case 3:
+            case Variables.LevelNames.Game:
                 ToggleLoading(false);
                 ToggleMenu3DBackground(false);
                 break;

@@ -61,7 +61,7 @@ public class SmoothLogoAnimation : MonoBehaviour
     /// </summary>
     private void OnLevelWasLoaded(int level)
     {
-        if (level == 2)
+        if (level == Variables.LevelNames.Menu)
         {
             PreviewCamera.gameObject.SetActive(true);
 
@@ -72,7 +72,7 @@ public class SmoothLogoAnimation : MonoBehaviour
                 }
             }
         }
-        else if (level == 3)
+        else if (level == Variables.LevelNames.Game)
         {
             Destroy(gameObject);
         }
