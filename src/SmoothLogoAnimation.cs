@@ -88,9 +88,9 @@ public class SmoothLogoAnimation : MonoBehaviour
     /// </summary>
     public void SetupPlayerModel()
 	{
-		DressModel.materials[2].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.UNIFORM]; // Jersey
-		DressModel.materials[1].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.HAIRBAND]; // Hairband
-		DressModel.materials[4].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SHOES]; // Shoes
-		DressModel.materials[3].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SOCKS]; // Socks
+		DressModel.materials[Variables.InGameConstants.JerseyMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.UNIFORM]; // Jersey
+		DressModel.materials[Variables.InGameConstants.HairbandMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.HAIRBAND]; // Hairband
+		DressModel.materials[Variables.InGameConstants.ShoeMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SHOES]; // Shoes
+		DressModel.materials[Variables.InGameConstants.SocksMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SOCKS]; // Socks
 	}
 }
