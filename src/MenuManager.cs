@@ -48,7 +48,7 @@ public class MenuManager : MonoBehaviour
 
         if (ObscuredPrefs.GetBool("DAILYGEMSCLAIMED", false))
         {
-            DataVault.instance.SharedUIElement.ShowMessage("You have received " + 2.ToString() + " gems as a daily login reward.");
+            DataVault.instance.SharedUIElement.ShowMessage("You have received " + Variables.InGameConstants.DailyGemCount.ToString() + " gems as a daily login reward.");
             ObscuredPrefs.SetBool("DAILYGEMSCLAIMED", false);
             ObscuredPrefs.Save();
         }
