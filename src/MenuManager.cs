@@ -58,12 +58,12 @@ public class MenuManager : MonoBehaviour
         DataVault.instance.SharedUIElement.ToggleGetFBLinkReward(toggle);
     }
 
-    void CleanAndStartAnimationRoutine(IEnumerator ienumerator) {
+    void CleanAndStartAnimationRoutine(IEnumerator routine) {
         if (menuAnimationRoutine != null) {
             StopCoroutine(menuAnimationRoutine);
             menuAnimationRoutine = null;
         }
-        menuAnimationRoutine = StartCoroutine(ienumerator);
+        menuAnimationRoutine = StartCoroutine(routine);
     }
 
     public void Play() {
