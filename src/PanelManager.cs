@@ -23,8 +23,8 @@ public class PanelManager : MonoBehaviour {
 
 	}
 
-    protected void Loading(bool forward) {
-        DataVault.instance.SharedUIElement.ToggleLoading(forward);
+    protected void Loading(bool show) {
+        DataVault.instance.SharedUIElement.ToggleLoading(show);
     }
 
     protected virtual void ShowError(string error) {
