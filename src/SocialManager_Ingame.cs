@@ -94,8 +94,8 @@ public class SocialManager_Ingame : SocialManager
     {
         string text = Uri.EscapeDataString(playerCaption.text);
         text = text.Replace("\n", "%0a");
-        string _query = "me/photos?caption=" + text;
-        FB.API(_query, HttpMethod.POST, ActionAfterSuccessfulPost, wwwForm);
+        string query = "me/photos?caption=" + text;
+        FB.API(query, HttpMethod.POST, ActionAfterSuccessfulPost, wwwForm);
     }
 
     protected virtual void CheckPermission()
