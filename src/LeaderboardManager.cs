@@ -31,8 +31,8 @@ public class LeaderboardManager : PanelManager {
         if (CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString ("isTelcoLink").Equals ("Y", StringComparison.OrdinalIgnoreCase)) {
             DisableButton ();
         }
-        TelcoData _data = Singleton<PelleVio.PelleVio>.Instance.GetTelcoData (Singleton<PelleVio.PelleVio>.Instance.ContestTelco);
-        LeaderboardTitleText.text = "Only for " + _data.GamePortalName + " subscribers";
+        TelcoData telcoData = Singleton<PelleVio.PelleVio>.Instance.GetTelcoData (Singleton<PelleVio.PelleVio>.Instance.ContestTelco);
+        LeaderboardTitleText.text = "Only for " + telcoData.GamePortalName + " subscribers";
     }
 
     public void DisableButton () {
@@ -56,29 +56,29 @@ public class LeaderboardManager : PanelManager {
             delegate (string jsonString) {
                 // An empty reply is treated as a connection failure.
                 if (jsonString != string.Empty) {
-                    LeaderboardJSON _jsonObj = new LeaderboardJSON ();
+                    LeaderboardJSON response = new LeaderboardJSON ();
                     try {
-                        _jsonObj = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize
+                        response = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize
 						<LeaderboardJSON>(jsonString);
                     } catch {
-                        _jsonObj.data = new LeaderboardData ();
-                        _jsonObj.data.total_page = 1;
-                        _jsonObj.status = "200";
+                        response.data = new LeaderboardData ();
+                        response.data.total_page = 1;
+                        response.status = "200";
                     }
-                    switch (_jsonObj.status) {
+                    switch (response.status) {
                         case "200":
-                            totalpage = _jsonObj.data.total_page;
-                            if (_jsonObj.data.user_data != null) {
+                            totalpage = response.data.total_page;
+                            if (response.data.user_data != null) {
                                 // The server's total replaces the local high score, which the live
                                 // label then shows.
-                                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString ("HIGHSCORE", _jsonObj.data.user_data.total.ToString ());
+                                CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString ("HIGHSCORE", response.data.user_data.total.ToString ());
                                 CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save ();
                             }
-                            ReadData (_jsonObj.data, InitialRead);
+                            ReadData (response.data, InitialRead);
                             break;
                         default:
                             Loading (false);
-                            ShowError (_jsonObj.description);
+                            ShowError (response.description);
                             TogglePanel (false);
                             break;
                     }
