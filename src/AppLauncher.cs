@@ -4,13 +4,13 @@ using CodeStage.AntiCheat.ObscuredTypes;
 [RequireComponent(typeof(Animator))]
 public class AppLauncher : MonoBehaviour
 {
-    Animator attached_animator;
+    Animator attachedAnimator;
     public DataVault dataVault;
     public RuntimeAnimatorController fentetorAnimation;
     bool checkTelcoFlag;
 
     void Start() {
-        attached_animator = GetComponent<Animator>();
+        attachedAnimator = GetComponent<Animator>();
         string telco = PelleVio.PelleVio.Instance.GetTelco();
         // A carrier name containing "Fentetor" in any case picks the FENTETOR skin and provider; any other
         // name, empty included, falls back to LORROLIA.
@@ -18,7 +18,7 @@ public class AppLauncher : MonoBehaviour
         {
             dataVault.ContestProvider = Variables.Providers.FENTETOR;
             PelleVio.PelleVio.Instance.ContestTelco = PelleVio.TELCO_HOST.FENTETOR;
-            attached_animator.runtimeAnimatorController = fentetorAnimation;
+            attachedAnimator.runtimeAnimatorController = fentetorAnimation;
         } else
         {
             PelleVio.PelleVio.Instance.ContestTelco = PelleVio.TELCO_HOST.LORROLIA;
@@ -33,7 +33,7 @@ public class AppLauncher : MonoBehaviour
 
     public void Speedup(bool speedup) {
         // True runs the intro at four times normal speed; false restores it.
-        attached_animator.speed = speedup ? 4f:1f;
+        attachedAnimator.speed = speedup ? 4f:1f;
     }
 
 }
