@@ -93,24 +93,24 @@ public class Utils : Singleton<Utils> {
 
             // One file per app version and day, e.g. "Log_1.2_2024-05-01.txt"; each call replaces
             // the file's contents rather than appending.
-            var availableName = string.Format("{0}_{1}_{2}.txt" , "Log" , Application.version , DateTime.Now.ToString("yyyy-MM-dd"));
+            var logFileName = string.Format("{0}_{1}_{2}.txt" , "Log" , Application.version , DateTime.Now.ToString("yyyy-MM-dd"));
 
 
-            var filefound = dirfolder + "/" + availableName;
+            var logFilePath = dirfolder + "/" + logFileName;
 
 
-            if (!File.Exists(filefound)) {
+            if (!File.Exists(logFilePath)) {
 
                 if (!Directory.Exists(Application.persistentDataPath + "/Log")) {
                     Directory.CreateDirectory(Application.persistentDataPath + "/Log");
 
                 }
 
-                File.WriteAllText(filefound , strlog);
+                File.WriteAllText(logFilePath , strlog);
 
             } else {
-                File.Create(filefound).Dispose();
-                File.WriteAllText(filefound , strlog);
+                File.Create(logFilePath).Dispose();
+                File.WriteAllText(logFilePath , strlog);
 
 
             }
