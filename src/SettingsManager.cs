@@ -131,9 +131,9 @@ public class SettingsManager : MonoBehaviour
     /// Sets the button icon from the stored flag, then applies the setting's side effect
     /// immediately.
     /// </summary>
-    void InitializeSettingsUI(Image buttonImage, bool toggle, Sprite ON, Sprite OFF, System.Action action)
+    void InitializeSettingsUI(Image buttonImage, bool toggle, Sprite onSprite, Sprite offSprite, System.Action action)
     {
-        buttonImage.sprite = toggle ? ON : OFF;
+        buttonImage.sprite = toggle ? onSprite : offSprite;
         action();
     }
 
