@@ -209,7 +209,7 @@ public class SFXManager : MonoBehaviour
             }
             // Cleared before looping, so the fade-in LoadBGM starts keeps its reference.
             fadeRoutine = null;
-            if ((bool)BGMLoop)
+            if (BGMLoop)
                 LoadBGM();
         }
 
