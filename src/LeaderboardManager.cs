@@ -168,7 +168,7 @@ public class LeaderboardManager : PanelManager {
 
         // Jumps to the top on an initial read or while two pages or fewer are shown, so appended
         // pages keep the scroll position.
-        if (InitialRead || Leaderboard.transform.childCount <= 20f) {
+        if (InitialRead || Leaderboard.transform.childCount <= 20) {
             scrollRect.verticalNormalizedPosition = 1;
         }
     }

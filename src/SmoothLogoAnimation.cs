@@ -52,7 +52,7 @@ public class SmoothLogoAnimation : MonoBehaviour
 
     private void Start()
     {
-        SFXManager.instance.PlaySound(Variables.SoundEffects.VUVUZELA, true, SFXManager.FadeMode.NOFADE, 0.10f, 0.1f);
+        SFXManager.instance.PlaySound(Variables.SoundEffects.VUVUZELA, true, SFXManager.FadeMode.NOFADE, 0.1f, 0.1f);
     }
 
     /// <summary>
