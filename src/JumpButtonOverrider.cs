@@ -5,7 +5,6 @@ public class JumpButtonOverrider : MonoBehaviour,IPointerDownHandler
 {
     public ControlCenter reference;
     float lastClickTimeStamp;
-    MoveDirection dad;
 
     public void OnPointerDown(PointerEventData eventData) {
         // Presses under 0.2 s after the last accepted one are dropped, timed in unscaled time.
