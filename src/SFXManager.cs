@@ -146,7 +146,7 @@ public class SFXManager : MonoBehaviour
         BGMLoop = true;
         // Scene index 3 gets game music and every other scene gets menu music. Only the clip
         // changes here, and playback waits for LoadBGM.
-        if (levelindex == 3)
+        if (levelindex == Variables.LevelNames.Game)
         {
             BGM.clip = GetBGM(Variables.BackgroundMusic.GAME);
         }
@@ -209,7 +209,7 @@ public class SFXManager : MonoBehaviour
             }
             // Cleared before looping, so the fade-in LoadBGM starts keeps its reference.
             fadeRoutine = null;
-            if ((bool)BGMLoop)
+            if (BGMLoop)
                 LoadBGM();
         }
 
@@ -288,10 +288,10 @@ public class SFXManager : MonoBehaviour
 
     private AudioClip GetBGM(Variables.BackgroundMusic bgm)
     {
-        foreach (BGMReference referencedsfx in bgmReferences)
+        foreach (BGMReference referencedbgm in bgmReferences)
         {
-            if (referencedsfx.BGM == bgm)
-                return referencedsfx.Clip;
+            if (referencedbgm.BGM == bgm)
+                return referencedbgm.Clip;
         }
 
         return ErrorClip;

@@ -52,7 +52,7 @@ public class SmoothLogoAnimation : MonoBehaviour
 
     private void Start()
     {
-        SFXManager.instance.PlaySound(Variables.SoundEffects.VUVUZELA, true, SFXManager.FadeMode.NOFADE, 0.10f, 0.1f);
+        SFXManager.instance.PlaySound(Variables.SoundEffects.VUVUZELA, true, SFXManager.FadeMode.NOFADE, 0.1f, 0.1f);
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ public class SmoothLogoAnimation : MonoBehaviour
     /// </summary>
     private void OnLevelWasLoaded(int level)
     {
-        if (level == 2)
+        if (level == Variables.LevelNames.Menu)
         {
             PreviewCamera.gameObject.SetActive(true);
 
@@ -72,7 +72,7 @@ public class SmoothLogoAnimation : MonoBehaviour
                 }
             }
         }
-        else if (level == 3)
+        else if (level == Variables.LevelNames.Game)
         {
             Destroy(gameObject);
         }
@@ -88,9 +88,9 @@ public class SmoothLogoAnimation : MonoBehaviour
     /// </summary>
     public void SetupPlayerModel()
 	{
-		DressModel.materials[2].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.UNIFORM]; // Jersey
-		DressModel.materials[1].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.HAIRBAND]; // Hairband
-		DressModel.materials[4].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SHOES]; // Shoes
-		DressModel.materials[3].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SOCKS]; // Socks
+		DressModel.materials[Variables.InGameConstants.JerseyMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.UNIFORM]; // Jersey
+		DressModel.materials[Variables.InGameConstants.HairbandMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.HAIRBAND]; // Hairband
+		DressModel.materials[Variables.InGameConstants.ShoeMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SHOES]; // Shoes
+		DressModel.materials[Variables.InGameConstants.SocksMaterialIndex].mainTexture = DataVault.instance.AppliedTexture[Variables.EquipmentType.SOCKS]; // Socks
 	}
 }
