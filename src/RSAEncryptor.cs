@@ -53,7 +53,7 @@ public class RSAEncryptor {
 			} 
 			publicKey = publicKey.Replace ("\n", String.Empty);
 			
-			Singleton<Utils>.Instance.BuzzString = publicKey;
+			Singleton<Utils>.Instance.PublicKeyBase64 = publicKey;
 			StreamReader textReader = File.OpenText(Singleton<Utils>.Instance.KeyPath); 
 			PemReader pemReader = new PemReader(textReader);
 

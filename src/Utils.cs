@@ -13,7 +13,7 @@ public class Utils : Singleton<Utils> {
 
     string publicKeyPath;
     public AsymmetricKeyParameter PublicKeyParam { get; set; }
-    public string BuzzString;
+    public string PublicKeyBase64;
 
     #region Properties
 
