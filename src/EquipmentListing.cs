@@ -33,14 +33,7 @@ public class EquipmentListing : MonoBehaviour
         GemImage.sprite = DataVault.instance.PremiumCurrencyIcon;
         // Textures are matched by name, so the entry is marked selected when its texture has the
         // same name as the applied one.
-        if (_texture.name.Equals(DataVault.instance.AppliedTexture[_equipType].name))
-        {
-            BorderAnimator.SetBool("selected", true);
-        }
-        else
-        {
-            BorderAnimator.SetBool("selected", false);
-        }
+        BorderAnimator.SetBool("selected", _texture.name.Equals(DataVault.instance.AppliedTexture[_equipType].name));
 
         // Listeners are cleared first so a reused listing does not also fire the callbacks of
         // earlier items.
